@@ -1,0 +1,16 @@
+using NortaVio.DSS.MyDss.ApiGateway.Common.Dtos;
+
+namespace NortaVio.DSS.MyDss.ApiGateway.Certificates.Dtos
+{
+    /// <summary>
+    /// HoldDate and UnholdDate are longs, like NotBefore and NotAfter in CertificateOutput.
+    /// </summary>
+    public class HoldRequestInput : μdagRequest
+    {
+        public string Cid { get; set; }
+
+        public long HoldDate { get; set; }
+
+        public long UnholdDate { get; set; }
+    }
+}

@@ -1,0 +1,12 @@
+using NortaVio.DSS.MyDss.ApiGateway.Common.Dtos;
+
+namespace NortaVio.DSS.MyDss.ApiGateway.Certificates.Dtos
+{
+    /// <summary>
+    /// The qualified base name resolves to the same μdagRequest as the other inputs.
+    /// </summary>
+    public class UnholdRequestInput : MyDss.ApiGateway.Common.Dtos.μdagRequest
+    {
+        public string Cid { get; set; }
+    }
+}

@@ -1,0 +1,13 @@
+using NortaVio.DSS.DocumentStore.WebApi.Documents.Infrastructure;
+using NortaVio.DSS.MyDss.ApiGateway.Common.Dtos;
+
+namespace NortaVio.DSS.MyDss.ApiGateway.Data.Dtos
+{
+    /// <summary>
+    /// Route input for downloading raw document content.
+    /// </summary>
+    public class DownloadDataContentInput : μdagRequest
+    {
+        public string DocId { get; set; }
+    }
+}

@@ -1,0 +1,12 @@
+using NortaVio.DSS.MyDss.ApiGateway.Common.Dtos;
+
+namespace NortaVio.DSS.MyDss.ApiGateway.Devices.Dtos
+{
+	/// <summary>
+	/// Kid names the pending device to approve.
+	/// </summary>
+	public class ApproveDeviceInput : μdagRequest
+	{
+		public string Kid { get; set; }
+	}
+}

@@ -1,0 +1,11 @@
+using NortaVio.DSS.MyDss.ApiGateway.Common.Dtos;
+
+namespace NortaVio.DSS.MyDss.ApiGateway.Policy.Dtos
+{
+  /// <summary>
+  /// Declares no members; all request data comes from μdagRequest.
+  /// </summary>
+  public class GetPolicyInput : μdagRequest
+  {
+  }
+}

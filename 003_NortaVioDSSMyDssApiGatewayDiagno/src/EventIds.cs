@@ -1,0 +1,33 @@
+namespace NortaVio.DSS.MyDss.ApiGateway.Diagnostics
+{
+    /// <summary>
+    /// Идентификаторы событий журнала
+    /// </summary>
+    internal static class EventIds
+    {
+        /// <summary>
+        /// Смещение идентификаторов событий аутентификации
+        /// </summary>
+        private const int AuthenticationEventIbBase = 100;
+
+        /// <summary>
+        /// Ошибка аутентификации
+        /// </summary>
+        public const int MdagAuthenticationError = AuthenticationEventIbBase + 1;
+
+        /// <summary>
+        /// Получен заголовок аутентификации
+        /// </summary>
+        public const int MdagAuthenticationHeaderReceived = AuthenticationEventIbBase + 2;
+
+        /// <summary>
+        /// Аутентификация начата
+        /// </summary>
+        public const int MdagAuthenticationStart = AuthenticationEventIbBase + 3;
+
+        /// <summary>
+        /// Аутентификация завершена
+        /// </summary>
+        public const int MdagAuthenticationStop = AuthenticationEventIbBase + 4;
+    }
+}

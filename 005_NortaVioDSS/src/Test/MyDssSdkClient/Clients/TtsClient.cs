@@ -1,0 +1,41 @@
+using NortaVio.DSS.Common.Clients.Rest;
+using NortaVio.DSS.Common.UserManagementService.QRCode;
+using Newtonsoft.Json;
+using System;
+using System.Net.Http;
+using System.Threading.Tasks;
+using TransactionsWebApp.Clients.Models.Ums;
+
+namespace NortaVio.DSS.Test.MyDssSdkClient.Clients
+{
+    class TtsClient : RestDssClient
+    {
+        internal TtsClient(string serviceUrl) : base(serviceUrl)
+        {
+        }
+
+        internal async Task<QRCodeKInit> GetKInit(string username, string phone)
+        {
+            // Empty query string when no phone is given, so the route carries only the user name.
+            string qs = "";
+            if (!string.IsNullOrEmpty(phone))
+            {
+                // The phone number is appended unencoded, so characters such as a plus sign reach
+                // the server as written.
+                qs = "?phoneNumber=" + phone;
+            }
+            // The user name is concatenated into the path as given, with no escaping.
+            var deviceDto = await this.ApiPostAsync<MyDssKinit>("users/kinit/" + username + qs, null);
+            // The server returns QR code data as a JSON string, which is parsed again into the
+            // kinit model.
+            return JsonConvert.DeserializeObject<QRCodeKInit>(deviceDto.QRCodeData);
+        }
+
+        internal async Task<QRCodeVerificaton> GetNonce(string kid)
+        {
+            // Same pattern: the nonce comes back wrapped in QR code data.
+            var deviceDto = await this.ApiPostAsync<MyDssKinit>("users/nonce/" + kid, null);
+            return JsonConvert.DeserializeObject<QRCodeVerificaton>(deviceDto.QRCodeData);
+        }
+    }
+}

@@ -83,7 +83,7 @@ namespace NortaVio.DSS.Common.Enrollment.Managers
         #region Управление данными модуля УЦ
         public IReadOnlyList<EnrollTypeDescription> EnrollTypes => enrollDataManager.EnrollTypes;
         public IReadOnlyList<EnrollDescription> EnrollDescriptions => enrollDataManager.EnrollDescriptions;
-        public EnrollDescription this[int id] => enrollDataManager.EnrollDescriptions[id];
+        public EnrollDescription this[int id] => enrollDataManager[id];
 
         /// <summary>
         /// Добавить описание УЦ в систему
@@ -102,6 +102,7 @@ namespace NortaVio.DSS.Common.Enrollment.Managers
 
                 using (DSSTransactionManager transaction = new DSSTransactionManager())
                 {
+                    enrollDataManager.Attach(transaction);
                     EnrollDescription result = 
                         enrollDataManager.Create(settings, typeDescription);
                     // Reached only if Create returns. An exception from Create skips this line, so

@@ -41,4 +41,12 @@ namespace NortaVio.DSS.MyDss.ApiGateway.Diagnostics.Interfaces
         /// <param name="errorDescription">Полное описание ошибки</param>
         void MdagAuthenticationError(RequestContext contextId, string scheme, string keyId, string hmac, string error, string errorDescription); 
     }
+
+    /// <summary>
+    /// Логгер аутентификации, названный по типу T, из которого идёт запись
+    /// </summary>
+    /// <typeparam name="T">Тип, из которого идёт запись</typeparam>
+    public interface IMdagAuthenticationLogger<T> : IMdagAuthenticationLogger, ILogger<T>
+    {
+    }
 }

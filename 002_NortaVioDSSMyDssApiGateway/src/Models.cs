@@ -9,6 +9,8 @@ using NortaVio.DSS.MyDss.ApiGateway.Infrastructure;
 using NortaVio.DSS.MyDss.ApiGateway.Managers;
 using NortaVio.DSS.MyDss.ApiGateway.Properties;
 using System;
+using System.Web.Http;
+using System.Web.Http.Routing;
 using LightInject;
 using Microsoft.Web.Http.Versioning;
 using Owin;
@@ -43,6 +45,27 @@ namespace NortaVio.DSS.MyDss.ApiGateway
   }
   public class Startup
   {
+    /// <summary>
+    /// Called by the OWIN host: the container with the gateway's services, Web API with attribute
+    /// routes (the `apiVersion` constraint) resolved through the container, and the pipeline:
+    /// the request context first, then Web API.
+    /// </summary>
+    public void Configuration(IAppBuilder app)
+    {
+      var container = new ServiceContainer();
+      ConfigureServices(app, container);
+
+      var config = new HttpConfiguration();
+      var constraintResolver = new DefaultInlineConstraintResolver();
+      constraintResolver.ConstraintMap.Add("apiVersion", typeof(ApiVersionRouteConstraint));
+      config.MapHttpAttributeRoutes(constraintResolver);
+      container.EnableWebApi(config);
+      config.EnsureInitialized();
+
+      app.Use(typeof(RequestContextMiddleware));
+      app.UseWebApi(config);
+    }
+
     private void ConfigureServices(IAppBuilder app, IServiceContainer container)
     {
       // Scopes follow the logical call context, so a scope opened for a request stays current

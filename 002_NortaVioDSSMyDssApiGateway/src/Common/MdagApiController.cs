@@ -5,6 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Web.Http;
 using System.Web.Http.Results;
+using NortaVio.DSS.Identity.Services.UserManagement;
 
 namespace NortaVio.DSS.MyDss.ApiGateway.Common
 {
@@ -16,13 +17,13 @@ namespace NortaVio.DSS.MyDss.ApiGateway.Common
         /// </summary>
         protected IHttpActionResult CreateFaultResponse(MdagResult result)
         {
-            if (result.ErrorCode == MdagErrorCodes.InternalError.ToString())
+            if (result.ErrorCode == MdagErrorCodes.InternalError.ToErrorCode())
                 throw new InvalidOperationException();
 
-            if (result.ErrorCode == MdagErrorCodes.UserNotFound.ToString())
+            if (result.ErrorCode == MdagErrorCodes.UserNotFound.ToErrorCode())
                 return NotFound();
 
-            if (result.ErrorCode == MdagErrorCodes.AccessDenied.ToString())
+            if (result.ErrorCode == MdagErrorCodes.AccessDenied.ToErrorCode())
                 return new StatusCodeResult(System.Net.HttpStatusCode.Forbidden, this);
 
             return new BadRequestErrorMessageResultEx(result.ErrorCode, result.ErrorDescription, result.ErrorCodeSource.ToString(), this);

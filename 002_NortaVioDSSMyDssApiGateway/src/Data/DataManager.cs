@@ -3,8 +3,6 @@ using System.IO;
 using System.Text;
 using System.Threading.Tasks;
 using NortaVio.DSS.DocumentStore.WebApi.Documents.Models;
-using NortaVio.DSS.Common.Utils.Logger;
-using NortaVio.DSS.Common.Utils.Utils;
 using NortaVio.DSS.DocumentStore.Client;
 using NortaVio.DSS.DocumentStore.WebApi.Common;
 using NortaVio.DSS.MyDss.ApiGateway.Common;

@@ -1,6 +1,5 @@
 using System.Threading.Tasks;
 using System.Web.Http;
-using NortaVio.DSS.Common.Attributes;
 using NortaVio.DSS.MyDss.ApiGateway.Authentication;
 using NortaVio.DSS.MyDss.ApiGateway.Common;
 using NortaVio.DSS.MyDss.ApiGateway.History.Dtos;

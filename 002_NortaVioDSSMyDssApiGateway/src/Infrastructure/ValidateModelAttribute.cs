@@ -67,8 +67,8 @@ namespace NortaVio.DSS.MyDss.ApiGateway.Infrastructure
 
                 // Puts error details in the response body whatever the configured error-detail
                 // policy.
-                HttpRequestMessageExtensions.GetRequestContext(actionContext.Request).IncludeErrorDetail = true;
-                actionContext.Response = HttpRequestMessageExtensions.CreateErrorResponse(actionContext.Request, HttpStatusCode.BadRequest, actionContext.ModelState);
+                actionContext.Request.GetRequestContext().IncludeErrorDetail = true;
+                actionContext.Response = actionContext.Request.CreateErrorResponse(HttpStatusCode.BadRequest, actionContext.ModelState);
             }
         }
 

@@ -53,7 +53,7 @@ namespace NortaVio.DSS.MyDss.ApiGateway.Managers
             // "Default Web Site/mydss". The same form is used when removing it.
             string pathToConfig = webSiteName + "/" + appName;
 
-            Configuration config = srvMgr.GetApplicationHostConfiguration();
+            var config = srvMgr.GetApplicationHostConfiguration();
 
             // настраиваем параметры SSL для "/mydss/ApiGateway"
             ConfigurationSection sectionSsl = config.GetSection("system.webServer/security/access", pathToConfig);
@@ -99,7 +99,7 @@ namespace NortaVio.DSS.MyDss.ApiGateway.Managers
                         myDss.Applications.Remove(embApp);
                     }
                     // Удаляем настройки виртуальных каталогов из конфигурационного файла
-                    Configuration cfg = srvMgr.GetApplicationHostConfiguration();
+                    var cfg = srvMgr.GetApplicationHostConfiguration();
                     // Drops the location entry that holds the SSL setting made on install, so a
                     // later reinstall starts without it.
                     cfg.RemoveLocationPath(webSiteName + "/" + appName);

@@ -1,0 +1,11 @@
+namespace NortaVio.DSS.DocumentStore.WebApi.Common
+{
+    /// <summary>
+    /// Вид представления документа: краткое (сниппет) или для печати.
+    /// </summary>
+    public enum PreviewFormat
+    {
+        UserFriendly = 0,
+        Printable = 1
+    }
+}

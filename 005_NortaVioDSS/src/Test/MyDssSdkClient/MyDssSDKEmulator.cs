@@ -217,7 +217,7 @@ namespace NortaVio.DSS.Test.MyDssSdkClient
             var dto = myDssClient.RegisterUserOnlineAsync(info).GetAwaiter().GetResult();
             Console.WriteLine(dto.Kid ?? "");
             SaveDevice(dto);
-            if (opts.Confirm)
+            if (opts.Confirm == true)
             {
                 var mdagClient = GetClient(dto.Kid);
                 var ret = mdagClient.ConfirmDeviceAsync().GetAwaiter().GetResult();

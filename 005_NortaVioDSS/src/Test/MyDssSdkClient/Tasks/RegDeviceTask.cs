@@ -12,6 +12,6 @@ namespace NortaVio.DSS.Test.MyDssSdkClient.Tasks
         /// Defaults to true, so key installation is confirmed unless disabled.
         /// </summary>
         [Option("confirm", Required = false, Default = true, HelpText = "Подтвердить установку ключей на устройство")]
-        public bool Confirm { get; set; }
+        public bool? Confirm { get; set; }
     }
 }

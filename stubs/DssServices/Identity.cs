@@ -192,16 +192,17 @@ namespace DssServices
         }
 
         /// <summary>
-        /// The bearer token's principal; forKey requires a key, otherwise the gateway itself.
+        /// The bearer token's principal; forKey requires a key, false the gateway itself, null
+        /// either.
         /// </summary>
-        public Principal Caller(Call call, bool forKey)
+        public Principal Caller(Call call, bool? forKey)
         {
             var header = call.Headers["Authorization"] ?? string.Empty;
             if (!header.StartsWith("Bearer ") || !tokens.TryGetValue(header.Substring(7), out var principal))
                 throw new ReplyException(401, "invalid_token");
-            if (forKey != (principal.Key != null))
+            if (forKey.HasValue && forKey != (principal.Key != null))
                 throw new ReplyException(403, "access_denied");
-            if (forKey && !keys.ContainsKey(principal.Key.Kid))
+            if (principal.Key != null && !keys.ContainsKey(principal.Key.Kid))
                 throw new ReplyException(404, "key_not_found");
             return principal;
         }

@@ -1,6 +1,6 @@
 // Stand-in for the DSS servers that the gateway calls, in one process on one address, each
-// service under its own path base: /idp (identity: OAuth token, user self-service, policy) and
-// /tts (the transactions app). Settings come from App.config, each overridable as --Name value.
+// service under its own path base: /idp (identity: OAuth token, user self-service, policy),
+// /tts (the transactions app) and /signserver (CA policy, requests and certificates). Settings come from App.config, each overridable as --Name value.
 using System;
 using System.Collections.Generic;
 using System.Configuration;
@@ -41,10 +41,12 @@ namespace DssServices
         public static Task Start(Settings settings, CancellationToken cancellation)
         {
             var identity = new Identity(settings);
+            var signServer = new SignServer(identity);
             var services = new Dictionary<string, Router>(StringComparer.OrdinalIgnoreCase)
             {
                 { "idp", identity.Idp },
-                { "tts", identity.Tts }
+                { "tts", identity.Tts },
+                { "signserver", signServer.Router }
             };
             return Router.Serve(settings["Url"], services, cancellation);
         }

@@ -159,6 +159,9 @@ namespace DssServices
                 reply = Reply.Error(500, "internal_error", ex.Message);
             }
 
+            if (reply.Status >= 400)
+                Console.Error.WriteLine($"{context.Request.HttpMethod} {context.Request.Url.AbsolutePath} -> {reply.Status} {Encoding.UTF8.GetString(reply.Body)}");
+
             var response = context.Response;
             response.StatusCode = reply.Status;
             response.ContentType = reply.ContentType;

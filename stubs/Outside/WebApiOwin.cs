@@ -32,16 +32,15 @@ namespace Owin
 
         public override async Task Invoke(IOwinContext context)
         {
-            var request = new HttpRequestMessage(new HttpMethod(context.Request.Method), context.Request.Uri);
-            if (context.Request.Body != null)
-                request.Content = new StreamContent(context.Request.Body);
+            // As under a real host, a request always has content, empty when it has no body.
+            var request = new HttpRequestMessage(new HttpMethod(context.Request.Method), context.Request.Uri)
+            {
+                Content = new StreamContent(context.Request.Body ?? System.IO.Stream.Null)
+            };
             foreach (var header in context.Request.Headers)
             {
                 if (!request.Headers.TryAddWithoutValidation(header.Key, header.Value))
-                {
-                    request.Content = request.Content ?? new ByteArrayContent(new byte[0]);
                     request.Content.Headers.TryAddWithoutValidation(header.Key, header.Value);
-                }
             }
 
             using (var response = await invoker.SendAsync(request, CancellationToken.None))

@@ -1,0 +1,114 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+using NortaVio.DSS.Common.Service;
+using NortaVio.DSS.MyDss.ApiGateway.Certificates.Dtos;
+using NortaVio.DSS.Tests.Rest.MDAG;
+using Xunit;
+
+namespace Security.Tests.Gateway
+{
+    /// <summary>
+    /// Certificates through the started program: the sign server stand-in over EnrollManager.
+    /// </summary>
+    [Collection("gateway")]
+    public class CertificatesTests
+    {
+        private readonly GatewayFixture gateway;
+
+        public CertificatesTests(GatewayFixture gateway)
+        {
+            this.gateway = gateway;
+        }
+
+        private MdagClient.Device NewUser(string name, bool cert = false)
+        {
+            var output = cert ? gateway.Emulator("getkey", "--username", name, "--cert") : gateway.Emulator("getkey", "--username", name);
+            var kid = Regex.Match(gateway.Emulator("enumkey"), "kid:(\\w+) .*login:" + name + " ").Groups[1].Value;
+            return gateway.Device(kid);
+        }
+
+        [Fact]
+        public async Task SignServerPolicyListsTheCaWithItsTemplates()
+        {
+            var policy = await gateway.Client(NewUser("policy-user")).GetSignServerPolicyAsync();
+
+            var ca = Assert.Single(policy.CaPolicies);
+            Assert.Equal(DSSCAType.NortaVioCA, ca.CAType);
+            Assert.NotEmpty(ca.EKUTemplates.First().Value);
+            Assert.Single(policy.ProcessingTemplates);
+        }
+
+        [Fact]
+        public void GetkeyWithCertIssuesTheDefaultCertificate()
+        {
+            var output = gateway.Emulator("getkey", "--username", "cert-user", "--cert");
+            var certId = Regex.Match(output, "certID (\\d+)").Groups[1].Value;
+            var kid = Regex.Match(gateway.Emulator("enumkey"), "kid:(\\w+) .*login:cert-user ").Groups[1].Value;
+
+            Assert.Contains($"certId:{certId} caId:1 Default:True", gateway.Emulator("enumcerts", "--kid", kid));
+
+            var plain = NewUser("no-cert-user");
+            Assert.Contains("Certificates not found", gateway.Emulator("enumcerts", "--kid", plain.Kid));
+        }
+
+        private async Task<HttpStatusCode> Post(MdagClient.Device device, string route, object body, bool confirmKey = true)
+        {
+            var json = Newtonsoft.Json.JsonConvert.SerializeObject(body);
+            var response = await gateway.SignedAsync(HttpMethod.Post, "certificates/" + route, confirmKey ? device.ConfirmKeyBlob : device.AuthKeyBlob, device, json);
+            return response.StatusCode;
+        }
+
+        private static async Task<CertificateOutput> Certificate(MdagClient client, string cid)
+            => (await client.GetCertificatesAsync()).Certificates.SingleOrDefault(c => c.Type == PkiObjectType.Crt && c.Cid == cid);
+
+        [Fact]
+        public async Task CertificateRoutesChangeTheUsersCertificates()
+        {
+            var device = NewUser("routes-cert-user");
+            var client = gateway.Client(device);
+            var policy = (await client.GetSignServerPolicyAsync()).CaPolicies.Single();
+            Func<Task<CertificateOutput>> create = () => client.CreateRequestAsync(new CertificateRequestInput
+            {
+                CaId = policy.ID,
+                Dn = new System.Collections.Generic.Dictionary<string, string> { { "2.5.4.3", "Routes User" } },
+                Tid = policy.EKUTemplates.First().Value[0]
+            });
+
+            var first = await create();
+            Assert.Equal("active", (await Certificate(client, first.Cid)).State);
+            Assert.Equal("Routes User", (await Certificate(client, first.Cid)).Dn["2.5.4.3"]);
+
+            Assert.Equal(HttpStatusCode.OK, await Post(device, "friendlyname", new { Cid = first.Cid, FriendlyName = "mine" }, false));
+            await client.SetDefaultCertificateAsync(first.Cid);
+            var named = await Certificate(client, first.Cid);
+            Assert.Equal("mine", named.FriendlyName);
+            Assert.True(named.IsDefault);
+
+            var second = await create();
+            Assert.Equal(HttpStatusCode.OK, await Post(device, "hold", new { Cid = second.Cid, UnholdDate = DateTimeOffset.UtcNow.AddDays(1).ToUnixTimeSeconds() }));
+            Assert.Equal("hold", (await Certificate(client, second.Cid)).State);
+            Assert.Equal(HttpStatusCode.OK, await Post(device, "unhold", new { Cid = second.Cid }));
+            Assert.Equal("active", (await Certificate(client, second.Cid)).State);
+
+            Assert.Equal(HttpStatusCode.OK, await Post(device, "revoke", new { Cid = second.Cid, Reason = (int)CertRevokeReasonEnum.KeyCompromise }));
+            Assert.Equal("revoked", (await Certificate(client, second.Cid)).State);
+            Assert.Equal(HttpStatusCode.BadRequest, await Post(device, "hold", new { Cid = second.Cid, UnholdDate = 0 }));
+
+            var crt = Convert.ToBase64String((await Certificate(client, first.Cid)).Content);
+            await client.InstallCertificateAsync(crt);
+            Assert.Equal(3, (await client.GetCertificatesAsync()).Certificates.Count(c => c.Type == PkiObjectType.Crt));
+            await gateway.Client().InstallCertificateExternalAsync(crt);
+
+            Assert.Equal(HttpStatusCode.OK, await Post(device, "delete", new { Cid = second.Cid }));
+            Assert.Null(await Certificate(client, second.Cid));
+            var rid = (await client.GetCertificatesAsync()).Certificates.Single(c => c.Type == PkiObjectType.Req && c.Cid == first.Cid).Rid;
+            Assert.Equal(HttpStatusCode.OK, await Post(device, "delete", new { Rid = rid }));
+            Assert.DoesNotContain((await client.GetCertificatesAsync()).Certificates, c => c.Type == PkiObjectType.Req && c.Rid == rid);
+            Assert.Equal(HttpStatusCode.BadRequest, await Post(device, "delete", new { Cid = second.Cid }));
+        }
+    }
+}

@@ -96,6 +96,11 @@ namespace DssServices
 
         public Router Idp { get; }
 
+        /// <summary>
+        /// Where what users do is recorded.
+        /// </summary>
+        public Analytics Analytics { get; set; }
+
         public Router Tts { get; }
 
         private static Reply Json(object value) => Reply.Json(value);
@@ -283,6 +288,7 @@ namespace DssServices
                 NonceRequired = nonceRequired
             });
             key.Profile = $"{key.User.Id}:{key.Kid}:{key.Fingerprint}";
+            Analytics?.Record(user, Analytics.DeviceRegistered, "Зарегистрировано устройство " + key.DeviceName);
 
             var code = settings["ActivationCode"];
             var blobs = KeyCrypto.Wrap(key.AuthKey, code, key.Kid).Concat(KeyCrypto.Wrap(key.ConfirmKey, code, key.Kid)).ToArray();
@@ -334,6 +340,7 @@ namespace DssServices
             if (key.State != MyDssKeyState.Created)
                 throw new ReplyException(400, "invalid_key_state", "The key is " + StateNames[key.State] + ".");
             key.State = MyDssKeyState.NotVerified;
+            Analytics?.Record(key.User, Analytics.DeviceConfirmed, "Подтверждено устройство " + key.DeviceName);
             return Json(Info(key));
         }
 
@@ -364,6 +371,7 @@ namespace DssServices
             }
 
             key.State = MyDssKeyState.Active;
+            Analytics?.Record(key.User, Analytics.DeviceVerified, "Проверено устройство " + key.DeviceName);
             return Json(Info(key));
         }
 
@@ -373,6 +381,7 @@ namespace DssServices
             if (!keys.TryGetValue(call["kid"], out var key) || key.User != caller.User)
                 throw new ReplyException(404, "key_not_found");
             keys.Remove(key.Kid);
+            Analytics?.Record(key.User, Analytics.DeviceRemoved, "Удалено устройство " + key.DeviceName);
             return Json(new { });
         }
 

@@ -1,6 +1,7 @@
 // Stand-in for the DSS servers that the gateway calls, in one process on one address, each
 // service under its own path base: /idp (identity: OAuth token, user self-service, policy),
-// /tts (the transactions app) and /signserver (CA policy, requests and certificates). Settings come from App.config, each overridable as --Name value.
+// /tts (the transactions app), /signserver (CA policy, requests and certificates),
+// /documentstore (documents and their previews) and /analytics (audit records). Settings come from App.config, each overridable as --Name value.
 using System;
 using System.Collections.Generic;
 using System.Configuration;
@@ -41,12 +42,17 @@ namespace DssServices
         public static Task Start(Settings settings, CancellationToken cancellation)
         {
             var identity = new Identity(settings);
-            var signServer = new SignServer(identity);
+            var analytics = new Analytics(identity);
+            identity.Analytics = analytics;
+            var signServer = new SignServer(identity, analytics);
+            var documentStore = new DocumentStore(identity, analytics);
             var services = new Dictionary<string, Router>(StringComparer.OrdinalIgnoreCase)
             {
                 { "idp", identity.Idp },
                 { "tts", identity.Tts },
-                { "signserver", signServer.Router }
+                { "signserver", signServer.Router },
+                { "documentstore", documentStore.Router },
+                { "analytics", analytics.Router }
             };
             return Router.Serve(settings["Url"], services, cancellation);
         }

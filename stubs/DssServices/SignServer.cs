@@ -41,12 +41,14 @@ namespace DssServices
         }
 
         private readonly Identity identity;
+        private readonly Analytics analytics;
         private readonly List<Request> requests = new List<Request>();
         private readonly List<Certificate> certificates = new List<Certificate>();
 
-        public SignServer(Identity identity)
+        public SignServer(Identity identity, Analytics analytics)
         {
             this.identity = identity;
+            this.analytics = analytics;
 
             var log = new ConsoleEnrollLog();
             Enrolls = new EnrollManager(new MemoryAuthorityStore(new CAType { ID = 1, Name = typeof(NortaVioCaEnroll).FullName + "," + typeof(NortaVioCaEnroll).Assembly.GetName().Name }), log, log);
@@ -135,7 +137,10 @@ namespace DssServices
             };
             requests.Add(request);
             if (response.Status == RequestStatus.Issued)
+            {
                 request.Data.CertificateID = Add(user, response.Certificate, caId, key.Private).Data.ID;
+                analytics.Record(user, Analytics.CertificateIssued, "Выпущен сертификат " + distName);
+            }
             return Reply.Json(request.Data.ID);
         }
 
@@ -216,6 +221,7 @@ namespace DssServices
                     throw new ReplyException(400, "wrong_operation", e.Message);
                 }
                 certificate.Data.Status = property.Status.Status;
+                analytics.Record(certificate.User, Analytics.CertificateChanged, $"Статус сертификата {certificate.Data.ID}: {property.Status.Status}");
             }
             return Reply.Json(certificate.Data);
         }

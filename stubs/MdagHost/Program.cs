@@ -10,6 +10,7 @@ using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Runtime.Remoting.Messaging;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Web;
@@ -173,7 +174,9 @@ namespace MdagHost
 
             try
             {
-                HttpContext.Current = new HttpContext(new HeaderWorkerRequest(listenerContext.Request));
+                // HttpContext.Current reads the call context's "c" slot; set in the logical call
+                // context, it flows across the request's awaits as under IIS.
+                CallContext.LogicalSetData("c", new HttpContext(new HeaderWorkerRequest(listenerContext.Request)));
                 await pipeline.Invoke(new OwinContext(request, response));
             }
             catch (Exception ex)

@@ -61,7 +61,8 @@ namespace Security.Tests.Gateway
             // The emulator's own build output, whose folder the build records in the test assembly.
             var source = Path.GetFullPath(typeof(GatewayFixture).Assembly.GetCustomAttributes(typeof(System.Reflection.AssemblyMetadataAttribute), false)
                 .Cast<System.Reflection.AssemblyMetadataAttribute>().Single(a => a.Key == "EmulatorFolder").Value);
-            foreach (var file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
+            foreach (var file in Directory.GetFiles(source, "*", SearchOption.AllDirectories)
+                .Where(f => !f.StartsWith(Path.Combine(source, "Keys")) && !f.StartsWith(Path.Combine(source, "Logs"))))
             {
                 var target = Path.Combine(EmulatorFolder, file.Substring(source.Length + 1));
                 Directory.CreateDirectory(Path.GetDirectoryName(target));

@@ -132,7 +132,7 @@ namespace NortaVio.DSS.Test.MyDssSdkClient
             }
             // The upload always uses this fixed name, whatever the source file is called.
             var fileName = "testDoc.txt";
-            var ret = mdagClient.UploadDocumentAsync(File.ReadAllBytes(opts.Path), fileName).GetAwaiter().GetResult();
+            var ret = mdagClient.UploadDocumentAsync(File.ReadAllBytes(opts.Path), new UploadDataInput { DocumentInfo = fileName }).GetAwaiter().GetResult();
             Console.WriteLine("DocId:" + ret.DocId);
             return Success;
         }

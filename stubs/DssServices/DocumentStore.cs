@@ -72,17 +72,23 @@ namespace DssServices
             var info = JObject.Parse(parts.Single(p => p.Headers.ContentDisposition.Name.Trim('"') == "info").ReadAsStringAsync().Result);
             var bytes = parts.Single(p => p.Headers.ContentDisposition.Name.Trim('"') == "content").ReadAsByteArrayAsync().Result;
 
+            var document = Add(user, info["Name"]?.Value<string>(), bytes, info["SnippetTemplate"]?.Value<string>(), info["DocumentTemplate"]?.Value<string>());
+            return Reply.Json(new PostDocumentResult { DocumentId = document.Info.Id });
+        }
+
+        public Document Add(User user, string name, byte[] bytes, string snippetTemplate, string documentTemplate)
+        {
             var document = new Document
             {
                 User = user,
                 Content = bytes,
-                SnippetTemplate = info["SnippetTemplate"]?.Value<string>(),
-                DocumentTemplate = info["DocumentTemplate"]?.Value<string>(),
-                Info = new DocumentInfo { Id = Guid.NewGuid().ToString("N"), Name = info["Name"]?.Value<string>(), FileSize = bytes.Length, Hash = Hash(bytes) }
+                SnippetTemplate = snippetTemplate,
+                DocumentTemplate = documentTemplate,
+                Info = new DocumentInfo { Id = Guid.NewGuid().ToString("N"), Name = name, FileSize = bytes.Length, Hash = Hash(bytes) }
             };
             documents[document.Info.Id] = document;
-            analytics.Record(user, Analytics.DocumentUploaded, "Загружен документ " + document.Info.Name);
-            return Reply.Json(new PostDocumentResult { DocumentId = document.Info.Id });
+            analytics.Record(user, Analytics.DocumentUploaded, "Загружен документ " + name);
+            return document;
         }
 
         public static byte[] Preview(Document document, PreviewFormat format)

@@ -46,6 +46,8 @@ namespace DssServices
             identity.Analytics = analytics;
             var signServer = new SignServer(identity, analytics);
             var documentStore = new DocumentStore(identity, analytics);
+            var sts = new Sts(settings, identity, documentStore, analytics);
+            signServer.Sign(documentStore, sts);
             var services = new Dictionary<string, Router>(StringComparer.OrdinalIgnoreCase)
             {
                 { "idp", identity.Idp },

@@ -20,6 +20,7 @@ using Org.BouncyCastle.Asn1.Pkcs;
 using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.Crypto;
 using Org.BouncyCastle.Pkcs;
+using Org.BouncyCastle.Security;
 using BcCertificate = Org.BouncyCastle.X509.X509Certificate;
 using BcParser = Org.BouncyCastle.X509.X509CertificateParser;
 
@@ -248,6 +249,37 @@ namespace DssServices
             var known = certificates.FirstOrDefault(c => Parse(c.Data.CertificateBase64).Equals(parsed))
                 ?? throw new ReplyException(404, "certificate_not_found", "No request of this server produced the certificate.");
             return Reply.Json(known.Data);
+        }
+
+        /// <summary>
+        /// Signing of a user's document for an operation (operations/sign): SHA256withECDSA with the
+        /// key of the certificate certId, or of the user's default one; the signature is stored as
+        /// a document of its own and the operation is completed.
+        /// </summary>
+        public void Sign(DocumentStore documentStore, Sts sts)
+        {
+            Router.Add("POST", "rest/api/documents/(?<docId>[^/]+)/sign", call =>
+            {
+                var user = User(call);
+                var body = JObject.Parse(call.Text);
+                var parameters = body["Parameters"]?.ToObject<Dictionary<string, string>>() ?? new Dictionary<string, string>();
+                var document = documentStore.Find(user, call["docId"]);
+
+                var certificate = parameters.TryGetValue("certId", out var certId) && !string.IsNullOrEmpty(certId)
+                    ? FindCertificate(user, int.Parse(certId))
+                    : certificates.FirstOrDefault(c => c.User == user && c.Data.IsDefault) ?? throw new ReplyException(400, "certificate_not_found", "The user has no default certificate.");
+                if (certificate.PrivateKey == null || certificate.Data.Status != DSSCertificateStatusEnum.ACTIVE)
+                    throw new ReplyException(400, "wrong_operation", "The certificate cannot sign.");
+                if (parameters.TryGetValue("signTemplateId", out var template) && !string.IsNullOrEmpty(template) && template != "1")
+                    throw new ReplyException(400, "invalid_template", "Unknown processing template: " + template);
+
+                var signer = SignerUtilities.GetSigner("SHA256WITHECDSA");
+                signer.Init(true, certificate.PrivateKey);
+                signer.BlockUpdate(document.Content, 0, document.Content.Length);
+                var signed = documentStore.Add(user, document.Info.Name + ".sig", signer.GenerateSignature(), null, null);
+                sts.Complete(user, body["OperationId"]?.Value<string>());
+                return Reply.Json(signed.Info.Id);
+            });
         }
 
         private int CaOf(BcCertificate certificate)

@@ -52,7 +52,7 @@ namespace Security.Tests.Gateway
             Services = new DssServices.Settings(new[]
             {
                 "--Url", ServicesUrl, "--ClientId", "mdag", "--ClientSecret", "mdag-secret",
-                "--ActivationCode", MdagClient.DefaultActivationCode, "--VerifyNonceRequired", "true", "--MyDssTimeStep", "180"
+                "--ActivationCode", MdagClient.DefaultActivationCode, "--VerifyNonceRequired", "true", "--MyDssTimeStep", "180", "--ConfirmationTimeoutSec", "600"
             });
             DssServices.Program.Start(Services, stop.Token);
             MdagHost.Program.Run(Settings, stop.Token);

@@ -38,7 +38,7 @@ namespace DssServices
             generator.Init(Encoding.UTF8.GetBytes(activationCode), salt.Concat(Encoding.UTF8.GetBytes(kid)).ToArray(), 10000);
             var keys = ((KeyParameter)generator.GenerateDerivedMacParameters(512)).GetKey();
 
-            var ciphertext = Aes(true, keys.Take(32).ToArray(), iv, key.Concat(new byte[4]).ToArray());
+            var ciphertext = AesEncrypt(keys.Take(32).ToArray(), iv, key.Concat(new byte[4]).ToArray());
             var head = salt.Concat(iv).Concat(ciphertext).ToArray();
             using (var hmac = new HMACSHA256(keys.Skip(32).ToArray()))
                 return head.Concat(hmac.ComputeHash(head)).ToArray();
@@ -72,7 +72,7 @@ namespace DssServices
                 aesKey = sha.ComputeHash(secret);
             var iv = RandomBytes(16);
             var serverKey = SubjectPublicKeyInfoFactory.CreateSubjectPublicKeyInfo(ephemeral.Public).GetDerEncoded();
-            return Tuple.Create(serverKey, iv.Concat(Aes(true, aesKey, iv, data)).ToArray());
+            return Tuple.Create(serverKey, iv.Concat(AesEncrypt(aesKey, iv, data)).ToArray());
         }
 
         public static byte[] Hmac(byte[] key, byte[] data)
@@ -81,10 +81,10 @@ namespace DssServices
                 return hmac.ComputeHash(data);
         }
 
-        private static byte[] Aes(bool encrypt, byte[] key, byte[] iv, byte[] data)
+        private static byte[] AesEncrypt(byte[] key, byte[] iv, byte[] data)
         {
             using (var aes = new AesManaged { Key = key, IV = iv, Mode = CipherMode.CBC, Padding = PaddingMode.PKCS7 })
-            using (var transform = encrypt ? aes.CreateEncryptor() : aes.CreateDecryptor())
+            using (var transform = aes.CreateEncryptor())
                 return transform.TransformFinalBlock(data, 0, data.Length);
         }
     }

@@ -24,17 +24,11 @@ namespace Security.Tests.Gateway
             this.gateway = gateway;
         }
 
-        private MdagClient.Device NewUser(string name, bool cert = false)
-        {
-            var output = cert ? gateway.Emulator("getkey", "--username", name, "--cert") : gateway.Emulator("getkey", "--username", name);
-            var kid = Regex.Match(gateway.Emulator("enumkey"), "kid:(\\w+) .*login:" + name + " ").Groups[1].Value;
-            return gateway.Device(kid);
-        }
 
         [Fact]
         public async Task SignServerPolicyListsTheCaWithItsTemplates()
         {
-            var policy = await gateway.Client(NewUser("policy-user")).GetSignServerPolicyAsync();
+            var policy = await gateway.Client(gateway.NewUser("policy-user")).GetSignServerPolicyAsync();
 
             var ca = Assert.Single(policy.CaPolicies);
             Assert.Equal(DSSCAType.NortaVioCA, ca.CAType);
@@ -51,7 +45,7 @@ namespace Security.Tests.Gateway
 
             Assert.Contains($"certId:{certId} caId:1 Default:True", gateway.Emulator("enumcerts", "--kid", kid));
 
-            var plain = NewUser("no-cert-user");
+            var plain = gateway.NewUser("no-cert-user");
             Assert.Contains("Certificates not found", gateway.Emulator("enumcerts", "--kid", plain.Kid));
         }
 
@@ -68,7 +62,7 @@ namespace Security.Tests.Gateway
         [Fact]
         public async Task CertificateRoutesChangeTheUsersCertificates()
         {
-            var device = NewUser("routes-cert-user");
+            var device = gateway.NewUser("routes-cert-user");
             var client = gateway.Client(device);
             var policy = (await client.GetSignServerPolicyAsync()).CaPolicies.Single();
             Func<Task<CertificateOutput>> create = () => client.CreateRequestAsync(new CertificateRequestInput

@@ -25,11 +25,6 @@ namespace Security.Tests.Gateway
             this.gateway = gateway;
         }
 
-        private MdagClient.Device NewUser(string name)
-        {
-            gateway.Emulator("getkey", "--username", name);
-            return gateway.Device(Regex.Match(gateway.Emulator("enumkey"), "kid:(\\w+) .*login:" + name + " ").Groups[1].Value);
-        }
 
         private Task<HttpResponseMessage> Get(MdagClient.Device device, string path)
             => gateway.SignedAsync(HttpMethod.Get, path, device.AuthKeyBlob, device);
@@ -37,7 +32,7 @@ namespace Security.Tests.Gateway
         [Fact]
         public async Task LoaddocStoresTheFileWhoseContentComesBack()
         {
-            var device = NewUser("loaddoc-user");
+            var device = gateway.NewUser("loaddoc-user");
             var path = System.IO.Path.Combine(gateway.EmulatorFolder, "MyDssSdkClient.exe.config");
 
             var docId = Regex.Match(gateway.Emulator("loaddoc", "--kid", device.Kid, "--path", path), "DocId:(\\w+)").Groups[1].Value;
@@ -49,7 +44,7 @@ namespace Security.Tests.Gateway
         [Fact]
         public async Task DataRoutesServeInfoPreviewsAndPages()
         {
-            var device = NewUser("data-user");
+            var device = gateway.NewUser("data-user");
             var client = gateway.Client(device);
             var text = string.Join("\n", Enumerable.Range(1, 150).Select(i => "line " + i));
             var withTemplates = (await client.UploadDocumentAsync(Encoding.UTF8.GetBytes(text),
@@ -86,7 +81,7 @@ namespace Security.Tests.Gateway
         [Fact]
         public async Task HistoryListsTheUsersEventsNewestFirstInPages()
         {
-            var device = NewUser("history-user");
+            var device = gateway.NewUser("history-user");
             var client = gateway.Client(device);
             await client.UploadDocumentAsync(new byte[] { 1 }, new { DocumentInfo = "one.bin" });
             await client.UploadDocumentAsync(new byte[] { 2 }, new { DocumentInfo = "two.bin" });

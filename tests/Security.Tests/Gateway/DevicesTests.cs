@@ -98,9 +98,7 @@ namespace Security.Tests.Gateway
         [Fact]
         public async Task DeviceRoutesListAddApproveRejectAndDelete()
         {
-            var kid = Kid(gateway.Emulator("getkey", "--username", "routes-user"));
-            var listed = (await gateway.Client(gateway.Device(gateway.Emulator("enumkey").Split('\n').Select(l => Regex.Match(l, "kid:(\\w+) .*login:routes-user").Groups[1].Value).First(k => k.Length > 0))).GetDevicesAsync()).Devices;
-            var owner = gateway.Device(listed.Single().Kid);
+            var owner = gateway.NewUser("routes-user");
             var client = gateway.Client(owner);
 
             var byKid = await gateway.SignedAsync(HttpMethod.Get, "devices/" + owner.Kid, owner.AuthKeyBlob, owner);

@@ -118,6 +118,18 @@ namespace Security.Tests.Gateway
         }
 
         /// <summary>
+        /// The active device of a new user, made by the emulator's getkey.
+        /// </summary>
+        public MdagClient.Device NewUser(string name, bool cert = false)
+        {
+            if (cert)
+                Emulator("getkey", "--username", name, "--cert");
+            else
+                Emulator("getkey", "--username", name);
+            return Device(System.Text.RegularExpressions.Regex.Match(Emulator("enumkey"), "kid:(\\w+) .*login:" + name + " ").Groups[1].Value);
+        }
+
+        /// <summary>
         /// A device the emulator saved.
         /// </summary>
         public MdagClient.Device Device(string kid)

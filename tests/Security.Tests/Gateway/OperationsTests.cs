@@ -27,14 +27,6 @@ namespace Security.Tests.Gateway
             this.gateway = gateway;
         }
 
-        private MdagClient.Device NewUser(string name, bool cert = false)
-        {
-            if (cert)
-                gateway.Emulator("getkey", "--username", name, "--cert");
-            else
-                gateway.Emulator("getkey", "--username", name);
-            return gateway.Device(Regex.Match(gateway.Emulator("enumkey"), "kid:(\\w+) .*login:" + name + " ").Groups[1].Value);
-        }
 
         private async Task<string> SignDocumentCall(string userName, MdagClient.Device device)
         {
@@ -49,7 +41,7 @@ namespace Security.Tests.Gateway
         [Fact]
         public async Task EnumopListsAndSignConfirmsDeclinesOrIsRefused()
         {
-            var device = NewUser("enumop-user");
+            var device = gateway.NewUser("enumop-user");
             var first = await SignDocumentCall("enumop-user", device);
             var second = await SignDocumentCall("enumop-user", device);
             var third = await SignDocumentCall("enumop-user", device);
@@ -76,7 +68,7 @@ namespace Security.Tests.Gateway
         [Fact]
         public async Task SignAsyncSignsAnUploadedDocumentWithTheDefaultCertificate()
         {
-            var device = NewUser("signasync-user", cert: true);
+            var device = gateway.NewUser("signasync-user", cert: true);
             var client = gateway.Client(device);
             var docId = (await client.UploadDocumentAsync(new byte[] { 7, 7, 7 }, new { DocumentInfo = "order.txt" })).DocId;
 
@@ -90,12 +82,12 @@ namespace Security.Tests.Gateway
         [Fact]
         public async Task ConfirmOperationsInBothFormsAndOtherUsersOperationsStayHidden()
         {
-            var device = NewUser("confirm-user");
+            var device = gateway.NewUser("confirm-user");
             var client = gateway.Client(device);
             var opId = await SignDocumentCall("confirm-user", device);
             var other = await SignDocumentCall("confirm-user", device);
 
-            var intruder = NewUser("intruder-user");
+            var intruder = gateway.NewUser("intruder-user");
             Assert.Empty((await gateway.Client(intruder).GetOperationsAsync(new GetOperationsInput { OpId = opId })).Operations);
 
             var operation = (await client.GetOperationsAsync(new GetOperationsInput { OpId = opId })).Operations.Single();

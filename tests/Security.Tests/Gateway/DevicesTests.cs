@@ -37,7 +37,7 @@ namespace Security.Tests.Gateway
         }
 
         [Fact]
-        public void RegisteredDeviceIsConfirmedThenVerifiedWithANonce()
+        public async Task RegisteredDeviceIsConfirmedThenVerifiedWithANonce()
         {
             var confirmed = gateway.Emulator("regdev", "--alias", "phone-" + Guid.NewGuid().ToString("N"));
             var kid = Kid(confirmed);
@@ -49,7 +49,7 @@ namespace Security.Tests.Gateway
 
             var unconfirmed = gateway.Emulator("regdev", "--confirm", "false");
             Assert.DoesNotContain("state:", unconfirmed);
-            Assert.Equal("NotVerified", gateway.Client(gateway.Device(Kid(unconfirmed))).ConfirmDeviceAsync().GetAwaiter().GetResult().State);
+            Assert.Equal("NotVerified", (await gateway.Client(gateway.Device(Kid(unconfirmed))).ConfirmDeviceAsync()).State);
         }
 
         [Fact]

@@ -21,7 +21,6 @@ namespace NortaVio.DSS.Common.Clients.Rest
         public RestDssClient(string apiBaseAddress, RequestContext contextId = null, string accessToken = null)
         {
             this.apiBaseAddress = apiBaseAddress ?? throw new ArgumentNullException(nameof(apiBaseAddress));
-            Context = contextId;
             HttpClient = new HttpClient();
             if (!string.IsNullOrEmpty(accessToken))
                 HttpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
@@ -30,8 +29,6 @@ namespace NortaVio.DSS.Common.Clients.Rest
         }
 
         protected HttpClient HttpClient { get; }
-
-        protected RequestContext Context { get; }
 
         /// <summary>
         /// Файл, в который дописываются ответы сервиса; без него ответы не пишутся.
@@ -80,11 +77,6 @@ namespace NortaVio.DSS.Common.Clients.Rest
         protected async Task<T> ApiPostAsync<T>(string localUri, object postContent)
         {
             return await ReadAsAsync<T>(await ApiPostAsync(localUri, postContent));
-        }
-
-        protected async Task<T> ApiPatchAsync<T>(string localUri, object patchContent)
-        {
-            return await ReadAsAsync<T>(await ApiPatchAsync(localUri, patchContent));
         }
 
         /// <summary>

@@ -210,9 +210,8 @@ namespace NortaVio.DSS.Common.Enrollment.Managers
                 if (enrollCollection != null)
                     throw new InvalidOperationException("Коллекция модулей УЦ уже инициализирована");
 
-                // The collection is assigned before the loop. If a disabled module's creation
-                // throws below, the exception escapes, the lock is released, and the collection
-                // stays partly filled and still counts as initialized.
+                // The collection is assigned before the loop. A module that fails to load is left
+                // out or marked OutOfOrder, so the loop always completes.
                 enrollCollection = new List<EnrollWithState>();
 
                 foreach (EnrollDescription enrollDesc in EnrollDescriptions)                                        // Обработка всех описаний из БД
@@ -228,11 +227,17 @@ namespace NortaVio.DSS.Common.Enrollment.Managers
                         if (enrollDesc.Settings.ContainsKey(EnrollParam.ValidationMode)
                             && enrollDesc.Settings[EnrollParam.ValidationMode] != CertificateValidationMode.Disabled.ToString())
                         {
-                            // These calls are outside the try, so a failure here is not turned
-                            // into OutOfOrder.
-                            enrollObj = enrollFactory.CreateFromDescription(enrollDesc);
-                            enrollObj.Initialize(enrollDesc);
-                            enrollCollection.Add(new EnrollWithState(enrollObj, EnrollObjectState.StatusCheck));
+                            // A disabled module that fails to load is left out, not turned into
+                            // OutOfOrder, so the monitor never makes it Active.
+                            try
+                            {
+                                enrollObj = enrollFactory.CreateFromDescription(enrollDesc);
+                                enrollObj.Initialize(enrollDesc);
+                                enrollCollection.Add(new EnrollWithState(enrollObj, EnrollObjectState.StatusCheck));
+                            }
+                            catch (Exception)
+                            {
+                            }
                         }
 
                         continue;
@@ -246,9 +251,10 @@ namespace NortaVio.DSS.Common.Enrollment.Managers
                     }
                     catch (Exception)
                     {                                                                                               // В случае исключительной ситуации при загрузке - записываем OutOfOrder
-                        // enrollObj is still null if the factory threw, and it holds the created
-                        // object if only Initialize threw.
-                        enrollCollection.Add(new EnrollWithState(enrollObj, EnrollObjectState.OutOfOrder));
+                        // enrollObj is still null if the factory threw; such a module is left out,
+                        // and one whose Initialize threw is kept for the monitor to retry.
+                        if (enrollObj != null)
+                            enrollCollection.Add(new EnrollWithState(enrollObj, EnrollObjectState.OutOfOrder));
                     }
                 }
             }
@@ -322,18 +328,17 @@ namespace NortaVio.DSS.Common.Enrollment.Managers
         }
 
         /// <summary>
-        /// The order of checks matters. With allowUserMode false every caller gets ADMIN_FULL, even
-        /// a read-only admin or a non-admin. For example, (isAdmin: false, readonly: true,
-        /// allowUserMode: false) gives ADMIN_FULL. This method never returns
+        /// The order of checks matters. A read-only admin always gets ADMIN_READONLY; with
+        /// allowUserMode false every other caller gets ADMIN_FULL. This method never returns
         /// USER_REGISTERED_SUBMITONLY.
         /// </summary>
         public static EnrollWorkFlowMode GetEnrollMode(bool isAdmin, bool readonlyMode, bool allowUserMode, bool hasCertificate)
         {
-            if (allowUserMode == false)
-                return EnrollWorkFlowMode.ADMIN_FULL;
-
             if (isAdmin && readonlyMode)
                 return EnrollWorkFlowMode.ADMIN_READONLY;
+
+            if (allowUserMode == false)
+                return EnrollWorkFlowMode.ADMIN_FULL;
 
             if (isAdmin)
                 return EnrollWorkFlowMode.ADMIN_FULL;
@@ -387,48 +392,60 @@ namespace NortaVio.DSS.Common.Enrollment.Managers
             // filtered out, and the rest are sorted by their Order setting, highest first. A
             // missing Order counts as 0, and a non-numeric value throws FormatException. For
             // example, orders "5", none and "2" give 5, 2, 0. Ties keep their collection order.
-            IOrderedEnumerable<EnrollWithState> orderedData =
-                enrollCollection
-                .Where(e => e.State != EnrollObjectState.StatusCheck)
-                .OrderByDescending(e =>
+            // The read lock keeps the monitor's probes out until the policies are collected.
+            rwLock.EnterReadLock();
+            try
             {
-                return e.EnrollObject.Description.Settings.TryGetValue(EnrollParam.Order, out string val)
-                    ? Int32.Parse(val)
-                    : 0;
-            });
+                if (enrollCollection == null)
+                    throw new InvalidOperationException(Resources.ErrMsgEnrollObjectsNotInitialized);
 
-            List<DSSRestCAPolicy> policyList = new List<DSSRestCAPolicy>();
-            foreach (EnrollWithState provider in orderedData)
-            {
-                switch (provider.State)
+                IOrderedEnumerable<EnrollWithState> orderedData =
+                    enrollCollection
+                    .Where(e => e.State != EnrollObjectState.StatusCheck)
+                    .OrderByDescending(e =>
                 {
-                    case EnrollObjectState.Active:
-                        try
-                        {
-                            // Переконфигурируем провайдер с новыми динамическими параметрами
-                            var reconfiguredProvider = provider.EnrollObject.Reconfigure(dynamicParameters);
+                    return e.EnrollObject.Description.Settings.TryGetValue(EnrollParam.Order, out string val)
+                        ? Int32.Parse(val)
+                        : 0;
+                });
 
-                            // Фиксируем полученную политику
-                            policyList.Add(reconfiguredProvider.GetPolicy());
-                        }
-                        catch // Если наступила ошибка при перенастройке - сделаем вывод, что это серьезная проблема с конфигурацией. Отключим УЦ на будущее.
-                        {
-                            // The module stays OutOfOrder and is skipped by later calls until the
-                            // monitor's re-initialization succeeds.
-                            provider.State = EnrollObjectState.OutOfOrder;                                 
-                        }
-                        break;
+                List<DSSRestCAPolicy> policyList = new List<DSSRestCAPolicy>();
+                foreach (EnrollWithState provider in orderedData)
+                {
+                    switch (provider.State)
+                    {
+                        case EnrollObjectState.Active:
+                            try
+                            {
+                                // Переконфигурируем провайдер с новыми динамическими параметрами
+                                var reconfiguredProvider = provider.EnrollObject.Reconfigure(dynamicParameters);
 
-                    case EnrollObjectState.OutOfOrder:                                                      // Политики для неисправных модулей и не того типа мы не подготавливаем
-                    case EnrollObjectState.StatusCheck:
-                        break;
-                    default:
-                        // Reached only for a state value outside the enum, such as the default 0.
-                        throw new InvalidDataException("Неопознанный тип модуля УЦ");
+                                // Фиксируем полученную политику
+                                policyList.Add(reconfiguredProvider.GetPolicy());
+                            }
+                            catch // Если наступила ошибка при перенастройке - сделаем вывод, что это серьезная проблема с конфигурацией. Отключим УЦ на будущее.
+                            {
+                                // The module stays OutOfOrder and is skipped by later calls until the
+                                // monitor's re-initialization succeeds.
+                                provider.State = EnrollObjectState.OutOfOrder;                                 
+                            }
+                            break;
+
+                        case EnrollObjectState.OutOfOrder:                                                      // Политики для неисправных модулей и не того типа мы не подготавливаем
+                        case EnrollObjectState.StatusCheck:
+                            break;
+                        default:
+                            // Reached only for a state value outside the enum, such as the default 0.
+                            throw new InvalidDataException("Неопознанный тип модуля УЦ");
+                    }
                 }
-            }
 
-            return policyList;
+                return policyList;
+            }
+            finally
+            {
+                rwLock.ExitReadLock();
+            }
         }
         #endregion
 
@@ -460,9 +477,8 @@ namespace NortaVio.DSS.Common.Enrollment.Managers
                         if (enroll.State == EnrollObjectState.StatusCheck)
                             continue;                                                                       // Это неактивный стабовый объект
 
-                        // The probe initializes a clone and then discards it. The stored object is
-                        // not replaced, and only the state changes. An OutOfOrder entry that
-                        // initializes becomes Active, and an Active one that fails becomes
+                        // The probe initializes a clone. A clone that initializes replaces the stored
+                        // object and the entry becomes Active, and an Active one that fails becomes
                         // OutOfOrder.
                         try                                                                                 // Попробуем "воскресить" недоступные ЦР, если они станут снова доступны изменим им состояние в коллекции
                         {
@@ -472,8 +488,8 @@ namespace NortaVio.DSS.Common.Enrollment.Managers
                             // Переинициализируем клон
                             clone.Initialize(clone.Description);
 
-                            // Поменяем состояние
-                            enroll.State = EnrollObjectState.Active;
+                            // Заменим объект и поменяем состояние
+                            enroll.SetEnrollObject(clone);
                         }
                         catch
                         {

@@ -2,7 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
+using NortaVio.DSS.Common.Enrollment.Entities;
 using NortaVio.DSS.Common.Enrollment.Enums;
+using NortaVio.DSS.Common.Enrollment.Interfaces;
 using NortaVio.DSS.Common.Enrollment.Managers;
 using Xunit;
 
@@ -60,6 +63,52 @@ namespace Security.Tests.Enrollment
             Assert.Contains(broken.ToString(), outOfOrder.Message);
             Assert.Throws<InvalidDataException>(() => manager.GetEnrollmentObject(broken + 1));
             Assert.Empty(manager.GetPolicy(new Dictionary<EnrollParam, string>()));
+        }
+
+        [Fact]
+        public void InitializationSurvivesModulesThatFailToLoad()
+        {
+            store.Types.Add(new CAType { ID = 2, Name = "No.Such.Enroll,NoSuchAssembly" });
+            var logs = new TestEnrollLogs();
+            var withMissingType = new EnrollManager(store, logs, logs);
+            int missing = withMissingType.RegisterEnroll(new Dictionary<EnrollParam, string>(), withMissingType.EnrollTypes[1]).Id;
+            int statusOnly = withMissingType.RegisterEnroll(new Dictionary<EnrollParam, string> { { EnrollParam.Url, "fail" }, { EnrollParam.ValidationMode, "Online" } }, withMissingType.EnrollTypes[0]).Id;
+            withMissingType.SetEnrollState(statusOnly, false);
+            int working = withMissingType.RegisterEnroll(new Dictionary<EnrollParam, string>(), withMissingType.EnrollTypes[0]).Id;
+
+            Assert.True(withMissingType.InitializeEnrolls());
+
+            Assert.Throws<InvalidDataException>(() => withMissingType.GetEnrollmentObject(missing));
+            Assert.Throws<InvalidDataException>(() => withMissingType.GetEnrollmentObjectForOnlineStatus(statusOnly));
+            Assert.Equal(new[] { working }, withMissingType.GetPolicy(new Dictionary<EnrollParam, string>()).Select(p => p.ID));
+        }
+
+        [Fact]
+        public void MonitorRestoresAModuleWithTheObjectThatInitialized()
+        {
+            TestEnroll.UnreachableUrl = "http://ca-comes-back/";
+            int id = Register((EnrollParam.Url, "http://ca-comes-back/"));
+            manager.InitializeEnrolls();
+            Assert.Throws<InvalidDataException>(() => manager.GetEnrollmentObject(id));
+
+            TestEnroll.UnreachableUrl = null;
+            manager.StartMonitoring(1);
+            IDssEnroll restored = null;
+            for (int i = 0; i < 100 && restored == null; i++)
+            {
+                try { restored = manager.GetEnrollmentObject(id); }
+                catch (InvalidDataException) { Thread.Sleep(100); }
+            }
+
+            Assert.True(((TestEnroll)restored).Initialized);
+        }
+
+        [Fact]
+        public void EnrollModeKeepsAReadOnlyAdminReadOnly()
+        {
+            Assert.Equal(EnrollWorkFlowMode.ADMIN_READONLY, EnrollManager.GetEnrollMode(true, true, false, true));
+            Assert.Equal(EnrollWorkFlowMode.ADMIN_FULL, EnrollManager.GetEnrollMode(false, false, false, false));
+            Assert.Equal(EnrollWorkFlowMode.USER_UNREGISTERED, EnrollManager.GetEnrollMode(false, false, true, false));
         }
 
         [Fact]

@@ -12,13 +12,17 @@ using NortaVio.DSS.SignatureServer.Managers.DSSEnroll;
 namespace Security.Tests.Enrollment
 {
     /// <summary>
-    /// The test's own CA module: fails Initialize while its Url setting is "fail".
+    /// The test's own CA module: fails Initialize while its Url setting is "fail" or UnreachableUrl.
     /// </summary>
     public class TestEnroll : IDssEnroll
     {
         public static readonly string TypeName = typeof(TestEnroll).FullName + "," + typeof(TestEnroll).Assembly.GetName().Name;
 
+        public static volatile string UnreachableUrl;
+
         public EnrollDescription Description { get; private set; }
+
+        public bool Initialized { get; private set; }
 
         public CertificateValidationMode ValidationMode => Description.Settings.TryGetValue(EnrollParam.ValidationMode, out var m)
             ? (CertificateValidationMode)System.Enum.Parse(typeof(CertificateValidationMode), m) : CertificateValidationMode.Disabled;
@@ -33,8 +37,9 @@ namespace Security.Tests.Enrollment
         public void Initialize(EnrollDescription description)
         {
             Description = description;
-            if (description.Settings.TryGetValue(EnrollParam.Url, out var url) && url == "fail")
+            if (description.Settings.TryGetValue(EnrollParam.Url, out var url) && (url == "fail" || url == UnreachableUrl))
                 throw new System.InvalidOperationException("CA is unreachable");
+            Initialized = true;
         }
 
         public IDssEnroll Clone() => (IDssEnroll)MemberwiseClone();

@@ -391,6 +391,7 @@ namespace NortaVio.DSS.MyDss.ApiGateway.Certificates
         /// <summary>
         /// Cid is filled only for issued requests. Content is the decoded request bytes, and State
         /// is the lower-cased enum name, e.g. CERTIFICATE_ISSUED becomes "certificate_issued".
+        /// A repeated name attribute, such as two OU, keeps all its values joined by ", ".
         /// </summary>
         private CertificateOutput CertificateDtoFromRequest(DSSCertRequestEx request)
         {
@@ -403,7 +404,7 @@ namespace NortaVio.DSS.MyDss.ApiGateway.Certificates
                     : null,
                 Content = Convert.FromBase64String(request.Base64Request),
                 CaId = request.CertificateAuthorityID,
-                Dn = new DistinguishName(request.DistName).RDNs.ToDictionary(rdn => rdn.OID, rdn => rdn.Value), 
+                Dn = new DistinguishName(request.DistName).RDNs.GroupBy(rdn => rdn.OID).ToDictionary(g => g.Key, g => string.Join(", ", g.Select(rdn => rdn.Value))), 
                 State = request.Status.ToString().ToLower()
             };
         }
@@ -422,7 +423,7 @@ namespace NortaVio.DSS.MyDss.ApiGateway.Certificates
                 Cid = certificate.ID.ToString(),
                 Content = Convert.FromBase64String(certificate.CertificateBase64),
                 CaId = certificate.CertificateAuthorityID,
-                Dn = new DistinguishName(certificate.DName).RDNs.ToDictionary(rdn => rdn.OID, rdn => rdn.Value),
+                Dn = new DistinguishName(certificate.DName).RDNs.GroupBy(rdn => rdn.OID).ToDictionary(g => g.Key, g => string.Join(", ", g.Select(rdn => rdn.Value))),
                 NotBefore = c.NotBefore.ToUnixTime(),
                 NotAfter = c.NotAfter.ToUnixTime(),
                 State = certificate.Status.Value.ToString().ToLower(),

@@ -5,7 +5,7 @@ namespace NortaVio.DSS.MyDss.ApiGateway.Common
     /// </summary>
     public enum MdagErrorCodes
     {
-        InternalError = 5,
+        InternalError = 10,
         AccessDenied = 0,
         UserNotFound = 1,
         IvalidInput = 2,

@@ -38,10 +38,10 @@ namespace NortaVio.DSS.MyDss.ApiGateway.Infrastructure
                 // The custom factory is yielded ahead of the default ones so the binder consults
                 // it first.
                 yield return new MdagRequestValueProviderFactory();
-                foreach (var factory in baseFactories)
-                {
-                    yield return factory;
-                }
+            }
+            foreach (var factory in baseFactories)
+            {
+                yield return factory;
             }
         }
     }

@@ -201,13 +201,20 @@ namespace NortaVio.DSS.MyDss.ApiGateway.Infrastructure
                 return null;
             }
 
-            // The value is base64url-encoded UTF-8 JSON. Invalid JSON makes JsonConvert throw
-            // rather than return null.
-            var decodedJsonString = Encoding.UTF8.GetString(Base64Url.Decode(headerValue));
-            // Yields null if the JSON is the literal null or the type does not implement
-            // IStreamedContent.
-            var jsonObject = JsonConvert.DeserializeObject(decodedJsonString, modelType) as IStreamedContent;
-            return jsonObject;
+            // The value is base64url-encoded UTF-8 JSON. Invalid base64url or JSON gives null, as
+            // a missing header does.
+            try
+            {
+                var decodedJsonString = Encoding.UTF8.GetString(Base64Url.Decode(headerValue));
+                // Yields null if the JSON is the literal null or the type does not implement
+                // IStreamedContent.
+                var jsonObject = JsonConvert.DeserializeObject(decodedJsonString, modelType) as IStreamedContent;
+                return jsonObject;
+            }
+            catch (Exception e) when (e is FormatException || e is JsonException)
+            {
+                return null;
+            }
         }
     }
 }

@@ -49,6 +49,21 @@ namespace Security.Tests.Gateway
             Assert.Contains("Certificates not found", gateway.Emulator("enumcerts", "--kid", plain.Kid));
         }
 
+        /// <summary>
+        /// Self-signed, subject CN=Two Units, OU=Sales, OU=Support.
+        /// </summary>
+        private const string TwoUnitsCertificate = "MIIBxDCCAWmgAwIBAgIUFagibyGRwXUbQdorXWYwDKufuqMwCgYIKoZIzj0EAwIwNjESMBAGA1UEAwwJVHdvIFVuaXRzMQ4wDAYDVQQLDAVTYWxlczEQMA4GA1UECwwHU3VwcG9ydDAgFw0yNjEyMTQwNjU0MDhaGA8yMTI2MTEyMDA2NTQwOFowNjESMBAGA1UEAwwJVHdvIFVuaXRzMQ4wDAYDVQQLDAVTYWxlczEQMA4GA1UECwwHU3VwcG9ydDBZMBMGByqGSM49AgEGCCqGSM49AwEHA0IABE57G54jnrYHPd3j9CV/zA4AVFvDza9nmIzQetavShWKNGmVhH+f1VsP90/b2WctS/oQQqIxQRLrobQCQk++nKOjUzBRMB0GA1UdDgQWBBRUututUukayyoaWew9EGxGUO4XGTAfBgNVHSMEGDAWgBRUututUukayyoaWew9EGxGUO4XGTAPBgNVHRMBAf8EBTADAQH/MAoGCCqGSM49BAMCA0kAMEYCIQC84lT5FIj4BCfjbdE7qbyalXqlnM6qX7Bwj6z2WkNaMQIhAP66AFUe9PALGZsQd6pHtIviztkvBBDmD1qjGuX5//aj";
+
+        [Fact]
+        public async Task ListingKeepsEveryValueOfARepeatedNameAttribute()
+        {
+            var client = gateway.Client(gateway.NewUser("two-units-user"));
+            await client.InstallCertificateAsync(TwoUnitsCertificate);
+
+            var installed = Assert.Single((await client.GetCertificatesAsync()).Certificates);
+            Assert.Equal("Sales, Support", installed.Dn["2.5.4.11"]);
+        }
+
         private async Task<HttpStatusCode> Post(MdagClient.Device device, string route, object body, bool confirmKey = true)
         {
             var json = Newtonsoft.Json.JsonConvert.SerializeObject(body);

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text;
@@ -6,10 +7,14 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Web.Http;
 using System.Web.Http.Results;
+using System.Web.Http.ValueProviders;
+using System.Web.Http.ValueProviders.Providers;
 using NortaVio.DSS.Common.Clients.Rest;
 using NortaVio.DSS.Identity.Services.UserManagement;
 using NortaVio.DSS.MyDss.ApiGateway.Common;
 using NortaVio.DSS.MyDss.ApiGateway.Common.Clients;
+using NortaVio.DSS.MyDss.ApiGateway.Infrastructure;
+using NortaVio.DSS.Tests.Rest.MDAG;
 using Xunit;
 
 namespace Security.Tests.Gateway
@@ -49,6 +54,43 @@ namespace Security.Tests.Gateway
             Assert.Equal(MdagErrorCodes.UserNotFound, parsed);
             Assert.False(DssErrorCodes.TryParseErrorCode("UserNotFound", out parsed));
             Assert.False(DssErrorCodes.TryParseErrorCode("no_such_code", out parsed));
+
+            var invalidCert = new MdagResult(MdagErrorCodes.InvalidCertId, null);
+            Assert.Equal("invalid_cert_id", invalidCert.ErrorCode);
+            Assert.False(invalidCert.InternalError);
+            Assert.True(new MdagResult(MdagErrorCodes.InternalError, null).InternalError);
+        }
+
+        [Fact]
+        public void RequestInitKeepsTheDefaultValueProvidersWhenTheMdagOneIsConfigured()
+        {
+            var configuration = new HttpConfiguration();
+            configuration.Services.Add(typeof(ValueProviderFactory), new MdagRequestValueProviderFactory());
+
+            var factories = new MdagRequestInitAttribute().GetValueProviderFactories(configuration).ToList();
+
+            Assert.Single(factories.OfType<MdagRequestValueProviderFactory>());
+            Assert.Contains(factories, f => f is QueryStringValueProviderFactory);
+        }
+
+        [Fact]
+        public async Task EmulatorClientThrowsOnAFailedStatusWhateverTheBody()
+        {
+            using (var listener = new HttpListener())
+            {
+                listener.Prefixes.Add("http://127.0.0.1:8093/");
+                listener.Start();
+                var answer = listener.GetContextAsync().ContinueWith(t =>
+                {
+                    var body = Encoding.UTF8.GetBytes("{\"code\":\"busy\"}");
+                    t.Result.Response.StatusCode = 503;
+                    t.Result.Response.OutputStream.Write(body, 0, body.Length);
+                    t.Result.Response.Close();
+                });
+
+                await Assert.ThrowsAsync<HttpRequestException>(() => new MdagClient("http://127.0.0.1:8093/", 180).GetPolicyAsync());
+                await answer;
+            }
         }
 
         private static HttpResponseMessage Response(HttpStatusCode status, string body)

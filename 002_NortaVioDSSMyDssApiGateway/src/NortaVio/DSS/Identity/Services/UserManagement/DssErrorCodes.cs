@@ -40,7 +40,7 @@ namespace NortaVio.DSS.Identity.Services.UserManagement
 
 		/// <summary>
 		/// Reverse of ToErrorCode and case-sensitive: invalid_key_id gives InvalidKeyId. Codes
-		/// containing digits or shorter than three characters return false.
+		/// containing digits, an empty part or shorter than three characters return false.
 		/// </summary>
 		public static bool TryParseErrorCode<TErrorCodesEnum>(string errorCode, out TErrorCodesEnum value)
 			where TErrorCodesEnum : struct
@@ -56,6 +56,11 @@ namespace NortaVio.DSS.Identity.Services.UserManagement
 			foreach (string str2 in errorCode.Split(new char[] { '_' }))
 			{
 				char[] array = str2.ToCharArray();
+				if (array.Length == 0)
+				{
+					value = default(TErrorCodesEnum);
+					return false;
+				}
 				array[0] = char.ToUpper(array[0]);
 				list.Add(new string(array));
 			}

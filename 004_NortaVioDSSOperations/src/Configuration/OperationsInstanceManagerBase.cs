@@ -93,6 +93,7 @@ namespace NortaVio.DSS.Operations.Configuration
         /// <summary>
         /// Forced drop or dropping as the last connected service returns right away without
         /// unregistering; otherwise the service is unregistered and the database stays.
+        /// EnableRollback is cleared once the unregistration succeeds, so a throw rolls it back.
         /// </summary>
         public sealed override void RemoveInstance()
         {
@@ -118,6 +119,8 @@ namespace NortaVio.DSS.Operations.Configuration
                 }
 
                 UnregisterService(transMgr);
+
+                transMgr.EnableRollback = false;
             }
         }
     }

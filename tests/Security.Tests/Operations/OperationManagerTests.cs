@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using NortaVio.DSS.Common.Utils;
 using NortaVio.DSS.Operations;
+using NortaVio.DSS.Operations.Configuration;
 using NortaVio.DSS.Operations.Dto;
 using NortaVio.DSS.Operations.Models;
 using Xunit;
@@ -19,6 +21,36 @@ namespace Security.Tests.Operations
             public Task UpdateAsync(Operation operation) { Items[operation.Id] = operation; return Task.CompletedTask; }
             public Task<Operation> FindByIdAsync(string id) => Task.FromResult(Items.TryGetValue(id, out var o) ? o : null);
             public Task<IList<Operation>> FindByUserIdAsync(string userId) => Task.FromResult<IList<Operation>>(Items.Values.Where(o => o.UserId == userId).ToList());
+        }
+
+        /// <summary>
+        /// An instance whose database is shared with another service; unregistering pushes its undo.
+        /// </summary>
+        private class SharedDatabaseInstance : OperationsInstanceManagerBase
+        {
+            public bool Registered = true;
+            public SharedDatabaseInstance() : base("dss", "SignServer", null) { }
+            protected override MsiManager.ProductType ProductType => MsiManager.ProductType.MyDssApiGateway;
+            protected override void ValidateConnection() { }
+            protected override void CreateDb(DSSTransactionManager transMgr) { }
+            protected override void UpdateDb() { }
+            protected override void DropDb() => throw new InvalidOperationException("the database is shared");
+            protected override bool DatabaseExists() => true;
+            protected override bool IsServiceRegistered() => Registered;
+            protected override void RegisterService(DSSTransactionManager transMgr) => Registered = true;
+            protected override void UnregisterService(DSSTransactionManager transMgr) { Registered = false; transMgr.Push(() => Registered = true); }
+            protected override bool IsLastServiceConnected() => false;
+        }
+
+        [Fact]
+        public void RemovingAnInstanceUnregistersItAndKeepsASharedDatabase()
+        {
+            var instance = new SharedDatabaseInstance { DropDB = true };
+
+            instance.RemoveInstance();
+
+            Assert.False(instance.Registered);
+            Assert.Single(instance.Warnings);
         }
 
         private readonly MemoryStore store = new MemoryStore();

@@ -43,6 +43,7 @@ namespace NortaVio.DSS.Test.MyDssSdkClient
     {
         const int UnknownOption = 0xFF;
         const int Success = 0;
+        const int NotFound = -1;
 
         const string ttsUrlName = "TtsUrl";
         const string myDssUrlName = "MyDssUrl";
@@ -110,13 +111,15 @@ namespace NortaVio.DSS.Test.MyDssSdkClient
                 (VerifyDeviceTask opts) => RunVerifyDeviceTask(opts),
                 (LoadDocumentTask opts) => RunLoadDocumentTask(opts),
                 errs => UnknownOption);
-            // Commands return Success, UnknownOption for parse errors or help, or -1 for missing
-            // keys or certificates; -1 reaches the default branch and throws.
+            // Commands return Success, UnknownOption for parse errors or help, or NotFound for
+            // missing keys or certificates, which the command has already reported.
             switch (ret)
             {
                 case Success:
                     break;
                 case UnknownOption:
+                    break;
+                case NotFound:
                     break;
                 default:
                     throw new InvalidOperationException(string.Format("Unknown result: {0}", ret));
@@ -141,9 +144,13 @@ namespace NortaVio.DSS.Test.MyDssSdkClient
         {
             var mdagClient = GetClient(opts.Kid);
             var devices = mdagClient.GetDevicesAsync().GetAwaiter().GetResult();
-            // FirstOrDefault returns null when the stored kid is absent from the server list, and
-            // the state checks below would then throw.
+            // FirstOrDefault returns null when the stored kid is absent from the server list.
             var device = devices.Devices.FirstOrDefault(x => x.Kid == mdagClient.UserDevice.Kid);
+            if (device == null)
+            {
+                Console.WriteLine("Device not found. Kid: " + mdagClient.UserDevice.Kid);
+                return Success;
+            }
             // Device validation
             if (device.State.Equals("Active", StringComparison.InvariantCultureIgnoreCase))
             {
@@ -230,11 +237,11 @@ namespace NortaVio.DSS.Test.MyDssSdkClient
         {
             var mdagClient = GetClient(opts.Kid);
             var certs = mdagClient.GetCertificatesAsync().GetAwaiter().GetResult();
-            // No certificates returns -1, which Run treats as an unknown result and throws.
+            // No certificates returns NotFound after the message.
             if (certs == null || certs.Certificates == null || certs.Certificates.Length == 0)
             {
                 Console.WriteLine("Certificates not found for kid:" + mdagClient.UserDevice.Kid + ". ");
-                return -1;
+                return NotFound;
             }
             else
             {
@@ -272,7 +279,7 @@ namespace NortaVio.DSS.Test.MyDssSdkClient
             string[] paths;
             if (!EnsureKeysExist(out paths))
             {
-                return -1;
+                return NotFound;
             }
             foreach (var path in paths)
             {
@@ -284,7 +291,7 @@ namespace NortaVio.DSS.Test.MyDssSdkClient
                     Console.Write("kid:" + device.Kid + "  uid:" + device.Uid + " login:"+device.Dto?.UserName);
                     // A failure refreshing state for one key prints ERROR for it and does not stop
                     // the listing of the rest.
-                    if (opts.UpdateState)
+                    if (opts.UpdateState == true)
                     {
                         try
                         {
@@ -296,6 +303,10 @@ namespace NortaVio.DSS.Test.MyDssSdkClient
                         {
                             Console.WriteLine(" state:ERROR");
                         }
+                    }
+                    else
+                    {
+                        Console.WriteLine();
                     }
                 }
                 catch
@@ -370,12 +381,13 @@ namespace NortaVio.DSS.Test.MyDssSdkClient
             mdagClient = new MdagClient(myDssUrl, MyDssTimeStep, dto);
             mdagClient.ConfirmDeviceAsync().GetAwaiter().GetResult();
             var devices = mdagClient.GetDevicesAsync().GetAwaiter().GetResult();
-            // The first device in the list is assumed to be the one just created; its kid and
-            // profile feed the verification MAC.
-            var kidBytes = Encoding.UTF8.GetBytes(devices.Devices[0].Kid);
+            // The device just created is found by its kid; its kid and profile feed the
+            // verification MAC.
+            var device = devices.Devices.First(x => x.Kid == mdagClient.UserDevice.Kid);
+            var kidBytes = Encoding.UTF8.GetBytes(device.Kid);
             var pin = Encoding.UTF8.GetBytes("11111111");
             var outparams = new byte[4];
-            var profile = Encoding.UTF8.GetBytes(devices.Devices[0].Profile);
+            var profile = Encoding.UTF8.GetBytes(device.Profile);
             SafeCryptKeyHandle hCryptKey;
             int ret = MyDssNativeMethods.importEncryptedKeyWrapper(kidBytes, kidBytes.Length,
                                                                    mdagClient.UserDevice.ConfirmKeyBlob, pin, pin.Length,

@@ -20,9 +20,8 @@ namespace NortaVio.DSS.Test.MyDssSdkClient.Clients
             string qs = "";
             if (!string.IsNullOrEmpty(phone))
             {
-                // The phone number is appended unencoded, so characters such as a plus sign reach
-                // the server as written.
-                qs = "?phoneNumber=" + phone;
+                // The phone number is escaped, so a plus sign is not read as a space.
+                qs = "?phoneNumber=" + Uri.EscapeDataString(phone);
             }
             // The user name is concatenated into the path as given, with no escaping.
             var deviceDto = await this.ApiPostAsync<MyDssKinit>("users/kinit/" + username + qs, null);

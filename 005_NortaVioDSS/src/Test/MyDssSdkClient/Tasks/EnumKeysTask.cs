@@ -9,6 +9,6 @@ namespace NortaVio.DSS.Test.MyDssSdkClient.Tasks
         /// Defaults to true, so key state is checked on the server unless switched off.
         /// </summary>
         [Option("state", Required = false, Default = true, HelpText = "Проверить статус ключа на сервере.")]
-        public bool UpdateState { get; set; }
+        public bool? UpdateState { get; set; }
     }
 }

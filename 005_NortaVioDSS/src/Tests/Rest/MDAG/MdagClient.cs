@@ -280,8 +280,8 @@ namespace NortaVio.DSS.Tests.Rest.MDAG
             try
             {
                 string resContent = response.Content.ReadAsStringAsync().GetAwaiter().GetResult();
-                // With an empty body the reason phrase becomes the message. If the reason phrase
-                // is also empty, nothing is thrown and the failed response is treated as success.
+                // With an empty body the reason phrase becomes the message. If it is also empty,
+                // EnsureSuccessStatusCode below throws.
                 if (string.IsNullOrEmpty(resContent))
                 {
                     text = response.ReasonPhrase;
@@ -325,6 +325,9 @@ namespace NortaVio.DSS.Tests.Rest.MDAG
             {
                 throw new Exception(text);
             }
+
+            // A body with none of the fields above still fails.
+            response.EnsureSuccessStatusCode();
         }
 
         /// <summary>
@@ -745,13 +748,15 @@ namespace NortaVio.DSS.Tests.Rest.MDAG
             this.HttpClient.DefaultRequestHeaders.Add(MdagUploadHeaderName, MdagTestUtils.ComputeMdagUpload(docInfoObj));
             var documentContent = new StreamContent(new System.IO.MemoryStream(document));
 
-            UploadDataOutput result = await this.ApiPostAsync<UploadDataOutput>("data", documentContent);
-
-            // Removed only on success. If the POST throws, the header stays on every later
-            // request.
-            this.HttpClient.DefaultRequestHeaders.Remove(MdagUploadHeaderName);
-
-            return result;
+            try
+            {
+                return await this.ApiPostAsync<UploadDataOutput>("data", documentContent);
+            }
+            finally
+            {
+                // Removed whether or not the POST throws, so later requests do not carry it.
+                this.HttpClient.DefaultRequestHeaders.Remove(MdagUploadHeaderName);
+            }
         }
 
         /// <summary>

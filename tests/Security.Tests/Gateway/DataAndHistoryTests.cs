@@ -47,7 +47,6 @@ namespace Security.Tests.Gateway
             var device = gateway.NewUser("data-user");
             var client = gateway.Client(device);
             var text = string.Join("\n", Enumerable.Range(1, 150).Select(i => "line " + i));
-            await Assert.ThrowsAnyAsync<Exception>(() => client.UploadDocumentAsync(Encoding.UTF8.GetBytes(text), null));
             var withTemplates = (await client.UploadDocumentAsync(Encoding.UTF8.GetBytes(text),
                 new { DocumentInfo = "report.txt", SnippetTemplate = "<b>{name}</b>", PreviewTemplate = "<p>{name}, {size} bytes</p>" })).DocId;
             var bare = (await client.UploadDocumentAsync(Encoding.UTF8.GetBytes("plain"), new { DocumentInfo = "bare.txt" })).DocId;

@@ -1,6 +1,6 @@
 // Part of the DssServices stand-in: the identity service's STS part (/idp/api/mydss), written from
 // StsClient and MdagStsClient, and the transactions app's sign-document call (/tts). Operations are
-// kept through part 004's OperationManager over an in-memory store; ConfirmationTimeoutSec gives
+// kept through NortaVio.DSS.Operations' OperationManager over an in-memory store; ConfirmationTimeoutSec gives
 // their expiry.
 using System;
 using System.Collections.Generic;

@@ -21,26 +21,26 @@ namespace NortaVio.DSS.MyDss.ApiGateway.Common
             this.configurationManager = configurationManager;
         }
 
-        protected MdagSelfUmsClient GetUmsClient(μdagRequest input)
+        protected MdagSelfUmsClient GetUmsClient(MdagRequest input)
         {
             // The user-management client uses the identity base address plus "/self", with a token
             // for the identity resource.
             return new MdagSelfUmsClient($"{configurationManager.IdpBaseAddress}/self", RequestContext?.Current, ExtractAccessToken(input, configurationManager.IdpResource));
         }
 
-        protected MdagStsClient GetStsClient(μdagRequest input)
+        protected MdagStsClient GetStsClient(MdagRequest input)
         {
             // The STS client shares the identity resource token with the user-management client.
             return new MdagStsClient(configurationManager.IdpBaseAddress, RequestContext?.Current, ExtractAccessToken(input, configurationManager.IdpResource));
         }
 
-        protected MdagSignServerClient GetSignServerClient(μdagRequest input)
+        protected MdagSignServerClient GetSignServerClient(MdagRequest input)
         {
             // Sign server calls go under "/rest/api" of its base address.
             return new MdagSignServerClient($"{configurationManager.SignServerBaseAddress}/rest/api", RequestContext?.Current, ExtractAccessToken(input, configurationManager.SignServerResource));
         }
 
-        protected MdagDocumentStoreClient GetDocumentStoreClient(μdagRequest input)
+        protected MdagDocumentStoreClient GetDocumentStoreClient(MdagRequest input)
         {
             return new MdagDocumentStoreClient(configurationManager.DocumentStoreBaseAddress, RequestContext?.Current, ExtractAccessToken(input, configurationManager.DocumentStoreResource));
         }
@@ -49,7 +49,7 @@ namespace NortaVio.DSS.MyDss.ApiGateway.Common
         /// Throws MdagResultException instead of returning null: InvalidInput for a null request,
         /// InternalError for a missing subject or no token for the resource.
         /// </summary>
-        private string ExtractAccessToken(μdagRequest input, string resource)
+        private string ExtractAccessToken(MdagRequest input, string resource)
         {
             if (input == null)
                 throw new MdagResultException(new MdagResult(MdagErrorCodes.IvalidInput, null));

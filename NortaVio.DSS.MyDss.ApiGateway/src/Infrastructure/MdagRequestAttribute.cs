@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -21,12 +20,12 @@ namespace NortaVio.DSS.MyDss.ApiGateway.Infrastructure
         public override Task OnActionExecutingAsync(HttpActionContext actionContext, CancellationToken cancellationToken)
         {
             //////////////////////////////////////////////////////////////////////
-            // Проверяем в действии, есть ли ссылка на μdagRequest
+            // Проверяем в действии, есть ли ссылка на MdagRequest
 
-            var sutableArgument = ((Dictionary<string, object>)actionContext.ActionArguments).FirstOrDefault();
-            // Only the first action argument is checked. If the μdagRequest is not the first
+            var sutableArgument = actionContext.ActionArguments.FirstOrDefault();
+            // Only the first action argument is checked. If the MdagRequest is not the first
             // parameter, or the action has none, Subject is not set.
-            if (sutableArgument.Value is μdagRequest request)
+            if (sutableArgument.Value is MdagRequest request)
             {
                 // Takes whatever principal the authentication filters set for this request.
                 request.Subject = actionContext.RequestContext.Principal;

@@ -6,7 +6,7 @@ namespace NortaVio.DSS.MyDss.ApiGateway.Certificates.Dtos
     /// <summary>
     /// CaId picks the CA; Dn holds name attributes as key/value pairs.
     /// </summary>
-    public class CertificateRequestInput : μdagRequest
+    public class CertificateRequestInput : MdagRequest
     {
         public int CaId { get; set; }
 

@@ -5,7 +5,7 @@ namespace NortaVio.DSS.MyDss.ApiGateway.Certificates.Dtos
     /// <summary>
     /// The target is named by Cid and Rid, the same fields CertificateOutput returns.
     /// </summary>
-    public class DeleteCertificateInput : μdagRequest
+    public class DeleteCertificateInput : MdagRequest
     {
         public string Cid { get; set; }
 

@@ -5,7 +5,7 @@ namespace NortaVio.DSS.MyDss.ApiGateway.Certificates.Dtos
     /// <summary>
     /// Empty on purpose: listing needs only the fields of the common request base.
     /// </summary>
-    public class GetCertificatesInput : μdagRequest
+    public class GetCertificatesInput : MdagRequest
     {
     }
 }

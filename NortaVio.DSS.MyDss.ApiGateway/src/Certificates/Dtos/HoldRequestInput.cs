@@ -5,7 +5,7 @@ namespace NortaVio.DSS.MyDss.ApiGateway.Certificates.Dtos
     /// <summary>
     /// HoldDate and UnholdDate are longs, like NotBefore and NotAfter in CertificateOutput.
     /// </summary>
-    public class HoldRequestInput : μdagRequest
+    public class HoldRequestInput : MdagRequest
     {
         public string Cid { get; set; }
 

@@ -5,7 +5,7 @@ namespace NortaVio.DSS.MyDss.ApiGateway.Certificates.Dtos
     /// <summary>
     /// Crt carries the certificate as a string and is read by both install routes.
     /// </summary>
-    public class InstallCertificateInput : μdagRequest
+    public class InstallCertificateInput : MdagRequest
     {
         public string Crt { get; set; }
     }

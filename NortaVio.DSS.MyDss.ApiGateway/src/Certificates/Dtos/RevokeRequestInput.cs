@@ -5,7 +5,7 @@ namespace NortaVio.DSS.MyDss.ApiGateway.Certificates.Dtos
     /// <summary>
     /// Reason is a plain int, so no enum limits its range at this point.
     /// </summary>
-    public class RevokeRequestInput : μdagRequest
+    public class RevokeRequestInput : MdagRequest
     {
         public string Cid { get; set; }
 

@@ -5,7 +5,7 @@ namespace NortaVio.DSS.MyDss.ApiGateway.Certificates.Dtos
     /// <summary>
     /// The flag is sent explicitly, so one call can either set or clear the default.
     /// </summary>
-    public class SetDefaultInput : μdagRequest
+    public class SetDefaultInput : MdagRequest
     {
         public string Cid { get; set; }
 

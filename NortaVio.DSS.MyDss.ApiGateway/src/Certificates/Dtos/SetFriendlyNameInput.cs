@@ -5,7 +5,7 @@ namespace NortaVio.DSS.MyDss.ApiGateway.Certificates.Dtos
     /// <summary>
     /// Names the certificate by Cid; FriendlyName matches the field returned in CertificateOutput.
     /// </summary>
-    public class SetFriendlyNameInput : μdagRequest
+    public class SetFriendlyNameInput : MdagRequest
     {
         public string Cid { get; set; }
 

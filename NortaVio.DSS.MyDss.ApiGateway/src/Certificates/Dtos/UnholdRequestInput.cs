@@ -3,9 +3,9 @@ using NortaVio.DSS.MyDss.ApiGateway.Common.Dtos;
 namespace NortaVio.DSS.MyDss.ApiGateway.Certificates.Dtos
 {
     /// <summary>
-    /// The qualified base name resolves to the same μdagRequest as the other inputs.
+    /// The qualified base name resolves to the same MdagRequest as the other inputs.
     /// </summary>
-    public class UnholdRequestInput : MyDss.ApiGateway.Common.Dtos.μdagRequest
+    public class UnholdRequestInput : MyDss.ApiGateway.Common.Dtos.MdagRequest
     {
         public string Cid { get; set; }
     }

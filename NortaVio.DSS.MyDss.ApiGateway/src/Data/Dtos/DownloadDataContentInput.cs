@@ -6,7 +6,7 @@ namespace NortaVio.DSS.MyDss.ApiGateway.Data.Dtos
     /// <summary>
     /// Route input for downloading raw document content.
     /// </summary>
-    public class DownloadDataContentInput : μdagRequest
+    public class DownloadDataContentInput : MdagRequest
     {
         public string DocId { get; set; }
     }

@@ -7,7 +7,7 @@ namespace NortaVio.DSS.MyDss.ApiGateway.Data.Dtos
     /// <summary>
     /// Входные данные для операции получения информации по документу.
     /// </summary>
-    public class DownloadDataInput : μdagRequest
+    public class DownloadDataInput : MdagRequest
     {
         /// <summary>
         /// Taken from the route segment {DocId}.

@@ -6,7 +6,7 @@ namespace NortaVio.DSS.MyDss.ApiGateway.Data.Dtos
     /// <summary>
     /// Query parameters for the preview download; PageCount 0 means no paging.
     /// </summary>
-    public class DownloadDataPreviewInput : μdagRequest
+    public class DownloadDataPreviewInput : MdagRequest
     {
         public string DocId { get; set; }
 

@@ -8,7 +8,7 @@ namespace NortaVio.DSS.MyDss.ApiGateway.Data.Dtos
     /// <summary>
     /// Входные данные для операции загрузки документа.
     /// </summary>
-    public class UploadDataInput : μdagRequest, IStreamedContent
+    public class UploadDataInput : MdagRequest, IStreamedContent
     {
         /// <summary>
         /// Passed to the store as the document info.

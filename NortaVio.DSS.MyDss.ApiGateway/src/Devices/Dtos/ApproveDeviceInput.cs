@@ -5,7 +5,7 @@ namespace NortaVio.DSS.MyDss.ApiGateway.Devices.Dtos
 	/// <summary>
 	/// Kid names the pending device to approve.
 	/// </summary>
-	public class ApproveDeviceInput : μdagRequest
+	public class ApproveDeviceInput : MdagRequest
 	{
 		public string Kid { get; set; }
 	}

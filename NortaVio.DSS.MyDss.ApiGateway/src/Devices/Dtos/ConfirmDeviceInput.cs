@@ -5,7 +5,7 @@ namespace NortaVio.DSS.MyDss.ApiGateway.Devices.Dtos
 	/// <summary>
 	/// No fields of its own; the base request identifies the caller.
 	/// </summary>
-	public class ConfirmDeviceInput : μdagRequest
+	public class ConfirmDeviceInput : MdagRequest
 	{
 	}
 }

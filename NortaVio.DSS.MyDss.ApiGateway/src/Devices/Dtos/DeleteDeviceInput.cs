@@ -5,7 +5,7 @@ namespace NortaVio.DSS.MyDss.ApiGateway.Devices.Dtos
 	/// <summary>
 	/// Kid is sent as is to the key deletion call.
 	/// </summary>
-	public class DeleteDeviceInput : μdagRequest
+	public class DeleteDeviceInput : MdagRequest
     {
 		public string Kid { get; set; }
     }

@@ -6,7 +6,7 @@ namespace NortaVio.DSS.MyDss.ApiGateway.Devices.Dtos
 	/// <summary>
 	/// An empty or null kid lists all devices; otherwise the match ignores case.
 	/// </summary>
-	public class GetDevicesInput : μdagRequest
+	public class GetDevicesInput : MdagRequest
     {
 		public string kid { get; set; }
 	}

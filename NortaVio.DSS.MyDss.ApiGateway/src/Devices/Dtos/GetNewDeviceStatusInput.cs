@@ -6,7 +6,7 @@ namespace NortaVio.DSS.MyDss.ApiGateway.Devices.Dtos
 	/// <summary>
 	/// No fields; status is looked up for the caller the base request names.
 	/// </summary>
-	public class GetNewDeviceStatusInput : μdagRequest
+	public class GetNewDeviceStatusInput : MdagRequest
 	{
 	}
 }

@@ -4,7 +4,7 @@ using System.ComponentModel.DataAnnotations;
 
 namespace NortaVio.DSS.MyDss.ApiGateway.Devices.Dtos
 {
-	public class InitDeviceInputBase : μdagRequest
+	public class InitDeviceInputBase : MdagRequest
 	{
 		public string DeviceFingerprint { get; set; }
 		public string PushAddress { get; set; }

@@ -5,7 +5,7 @@ namespace NortaVio.DSS.MyDss.ApiGateway.Devices.Dtos
 	/// <summary>
 	/// Kid names the pending device to reject.
 	/// </summary>
-	public class RejectDeviceInput : μdagRequest
+	public class RejectDeviceInput : MdagRequest
 	{
 		public string Kid { get; set; }
 	}

@@ -10,7 +10,7 @@ namespace NortaVio.DSS.MyDss.ApiGateway.Devices.Dtos
 	/// <summary>
 	/// Phone and Email are not read by DeviceManager.
 	/// </summary>
-	public class UpdateDeviceInput : μdagRequest
+	public class UpdateDeviceInput : MdagRequest
 	{
 		public string Phone { get; set; }
 		public string Email { get; set; }

@@ -3,7 +3,7 @@ using NortaVio.DSS.MyDss.ApiGateway.Common.Dtos;
 
 namespace NortaVio.DSS.MyDss.ApiGateway.History.Dtos
 {
-    public class GetHistoryInput : μdagRequest
+    public class GetHistoryInput : MdagRequest
     {
         /// <summary>
         /// Only records with a smaller ID are returned. 0 or less means the first page.

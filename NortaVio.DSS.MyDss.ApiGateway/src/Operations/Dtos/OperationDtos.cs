@@ -6,7 +6,7 @@ namespace NortaVio.DSS.MyDss.ApiGateway.Operations.Dtos
     /// <summary>
     /// The caller's waiting operations, or the one with OpId.
     /// </summary>
-    public class GetOperationsInput : μdagRequest
+    public class GetOperationsInput : MdagRequest
     {
         public string OpId { get; set; }
     }
@@ -56,7 +56,7 @@ namespace NortaVio.DSS.MyDss.ApiGateway.Operations.Dtos
     /// <summary>
     /// The approved operation's JSON (MyDssApprovedOperation) and its HMAC under the confirm key.
     /// </summary>
-    public class ApproveRequestInput : μdagRequest
+    public class ApproveRequestInput : MdagRequest
     {
         public string ApprovedOperation { get; set; }
 
@@ -66,7 +66,7 @@ namespace NortaVio.DSS.MyDss.ApiGateway.Operations.Dtos
     /// <summary>
     /// Signing of one of the caller's documents with a certificate and a signing template.
     /// </summary>
-    public class SignRequestInput : μdagRequest
+    public class SignRequestInput : MdagRequest
     {
         public string DocId { get; set; }
 

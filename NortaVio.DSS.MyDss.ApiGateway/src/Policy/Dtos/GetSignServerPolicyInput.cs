@@ -3,9 +3,9 @@ using NortaVio.DSS.MyDss.ApiGateway.Common.Dtos;
 namespace NortaVio.DSS.MyDss.ApiGateway.Policy.Dtos
 {
   /// <summary>
-  /// Declares no members; all request data comes from μdagRequest.
+  /// Declares no members; all request data comes from MdagRequest.
   /// </summary>
-  public class GetSignServerPolicyInput : μdagRequest
+  public class GetSignServerPolicyInput : MdagRequest
 
   {
   }

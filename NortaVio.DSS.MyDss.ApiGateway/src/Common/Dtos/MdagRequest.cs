@@ -2,7 +2,7 @@ using System.Security.Principal;
 
 namespace NortaVio.DSS.MyDss.ApiGateway.Common.Dtos
 {
-    public abstract class μdagRequest
+    public abstract class MdagRequest
     {
         /// <summary>
         /// The principal whose bootstrap context supplies the per-resource access tokens.

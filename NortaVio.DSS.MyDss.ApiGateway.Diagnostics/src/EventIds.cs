@@ -8,26 +8,26 @@ namespace NortaVio.DSS.MyDss.ApiGateway.Diagnostics
         /// <summary>
         /// Смещение идентификаторов событий аутентификации
         /// </summary>
-        private const int AuthenticationEventIbBase = 100;
+        private const int AuthenticationEventIdBase = 100;
 
         /// <summary>
         /// Ошибка аутентификации
         /// </summary>
-        public const int MdagAuthenticationError = AuthenticationEventIbBase + 1;
+        public const int MdagAuthenticationError = AuthenticationEventIdBase + 1;
 
         /// <summary>
         /// Получен заголовок аутентификации
         /// </summary>
-        public const int MdagAuthenticationHeaderReceived = AuthenticationEventIbBase + 2;
+        public const int MdagAuthenticationHeaderReceived = AuthenticationEventIdBase + 2;
 
         /// <summary>
         /// Аутентификация начата
         /// </summary>
-        public const int MdagAuthenticationStart = AuthenticationEventIbBase + 3;
+        public const int MdagAuthenticationStart = AuthenticationEventIdBase + 3;
 
         /// <summary>
         /// Аутентификация завершена
         /// </summary>
-        public const int MdagAuthenticationStop = AuthenticationEventIbBase + 4;
+        public const int MdagAuthenticationStop = AuthenticationEventIdBase + 4;
     }
 }

@@ -286,7 +286,7 @@ namespace NortaVio.DSS.MyDss.ApiGateway.Certificates
                 // confirmation; in any other state installing alone is enough.
                 if (currentDevice.State == MyDssKeyState.PendingIssuingCompanyConfirmation.ToString())
                 {
-                    var assignResponse = await umsClient.AssignMyDssCertifiedDevice(input.Crt);
+                    await umsClient.AssignMyDssCertifiedDevice(input.Crt);
                 }
                 return Succeeded();
             }
@@ -318,7 +318,7 @@ namespace NortaVio.DSS.MyDss.ApiGateway.Certificates
                 {
                     // The anonymous assign needs the key id explicitly because no user session
                     // identifies the device.
-                    var assignResponse = await umsClient.AssignMyDssCertifiedDeviceAnon(input.Crt, currentDevice.Kid);
+                    await umsClient.AssignMyDssCertifiedDeviceAnon(input.Crt, currentDevice.Kid);
                 }
                 return Succeeded();
             }

@@ -1,4 +1,3 @@
-using System.IO;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
@@ -106,8 +105,7 @@ namespace NortaVio.DSS.MyDss.ApiGateway.Data
 
             // The stream goes to StreamContent unread, so the body is copied to the client only
             // when the response is written.
-            Stream stream = result.Value.ContentStream;
-            response.Content = new StreamContent(stream);
+            response.Content = new StreamContent(result.Value.ContentStream);
             // The content type is fixed to application/octet-stream here, whatever the stored
             // document's type is.
             response.Content.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");
@@ -139,8 +137,7 @@ namespace NortaVio.DSS.MyDss.ApiGateway.Data
 
             var response = new HttpResponseMessage(HttpStatusCode.OK);
 
-            Stream stream = result.Value.ContentStream;
-            response.Content = new StreamContent(stream);
+            response.Content = new StreamContent(result.Value.ContentStream);
             // MediaType comes from the manager and is text/html when the printable preview could
             // not be fetched, so it cannot be hard-coded.
             response.Content.Headers.ContentType = new MediaTypeHeaderValue(result.Value.MediaType);

@@ -121,11 +121,11 @@ namespace NortaVio.DSS.MyDss.ApiGateway.Data
             try
             {
                 var client = GetDocumentStoreClient(input);
-                var docInfo = await client.GetDocumentContent(input.DocId);
+                var content = await client.GetDocumentContent(input.DocId);
 
                 return Succeeded(new DownloadDataContentOutput()
                 {
-                    ContentStream = docInfo
+                    ContentStream = content
                 });
             }
             catch (MdagResultException e)

@@ -9,8 +9,7 @@ namespace NortaVio.DSS.MyDss.ApiGateway.Extensions
         {
             object value = null;
             // The host.AppName key comes from the OWIN host properties.
-            bool success = app.Properties.TryGetValue("host.AppName", out value);
-            if (!success)
+            if (!app.Properties.TryGetValue("host.AppName", out value))
             {
                 throw new InvalidOperationException("Вызывающий хост не передал название приложения.");
             }

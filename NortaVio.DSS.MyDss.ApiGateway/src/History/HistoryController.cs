@@ -34,7 +34,7 @@ namespace NortaVio.DSS.MyDss.ApiGateway.History
     {
       var result = await this.historyManager.GetHistoryAsync(input);
       // Only Value is returned on success. Failures are mapped by CreateFaultResponse instead.
-      return result.Succeeded ? (IHttpActionResult)this.Ok(result.Value) : this.CreateFaultResponse(result);
+      return result.Succeeded ? this.Ok(result.Value) : this.CreateFaultResponse(result);
     }
   }
 }

@@ -147,8 +147,8 @@ namespace NortaVio.DSS.MyDss.ApiGateway.Infrastructure
             {
                 // Every failure path follows the same order: log the error, set a 401 ErrorResult
                 // with the code as reason, log the stop, and return with Principal still null.
-                Logger.MdagAuthenticationError(RequestContext?.Current, string.Empty, string.Empty, string.Empty, "credentials_missing", Resources.MdagAuthenticationErrorCredentialsNotFound);
-                context.ErrorResult = new AuthenticationFailureResult(context.Request, "credentials_missing");
+                Logger.MdagAuthenticationError(RequestContext?.Current, string.Empty, string.Empty, string.Empty, Constants.Errors.AuthenticationErrors.CredentialsMissing, Resources.MdagAuthenticationErrorCredentialsNotFound);
+                context.ErrorResult = new AuthenticationFailureResult(context.Request, Constants.Errors.AuthenticationErrors.CredentialsMissing);
                 Logger.MdagAuthenticationStop(RequestContext?.Current, null);
                 return;
             }
@@ -158,8 +158,8 @@ namespace NortaVio.DSS.MyDss.ApiGateway.Infrastructure
             // схема должна быть myDSS, иначе ошибка
             if (auth.Scheme != MyDssAuthenticationScheme)
             {
-                Logger.MdagAuthenticationError(RequestContext?.Current, auth.Scheme, string.Empty, string.Empty, "invalid_authentication_scheme", Resources.MdagAuthenticationErrorInvalidScheme);
-                context.ErrorResult = new AuthenticationFailureResult(context.Request, "invalid_authentication_scheme");
+                Logger.MdagAuthenticationError(RequestContext?.Current, auth.Scheme, string.Empty, string.Empty, Constants.Errors.AuthenticationErrors.InvalidAuthenticationScheme, Resources.MdagAuthenticationErrorInvalidScheme);
+                context.ErrorResult = new AuthenticationFailureResult(context.Request, Constants.Errors.AuthenticationErrors.InvalidAuthenticationScheme);
                 Logger.MdagAuthenticationStop(RequestContext?.Current, null);
                 return;
             }
@@ -172,8 +172,8 @@ namespace NortaVio.DSS.MyDss.ApiGateway.Infrastructure
             bool extractResult = TryExtractHeaders(auth.Parameter, out keyId, out hmac, out nonce);
             if (!extractResult)
             {
-                Logger.MdagAuthenticationError(RequestContext?.Current, auth.Scheme, string.Empty, string.Empty, "invalid_credentials", Resources.MdagAuthenticationErrorInvalidCredentials);
-                context.ErrorResult = new AuthenticationFailureResult(context.Request, "invalid_credentials");
+                Logger.MdagAuthenticationError(RequestContext?.Current, auth.Scheme, string.Empty, string.Empty, Constants.Errors.AuthenticationErrors.InvalidCredentials, Resources.MdagAuthenticationErrorInvalidCredentials);
+                context.ErrorResult = new AuthenticationFailureResult(context.Request, Constants.Errors.AuthenticationErrors.InvalidCredentials);
                 Logger.MdagAuthenticationStop(RequestContext?.Current, null);
                 return;
             }

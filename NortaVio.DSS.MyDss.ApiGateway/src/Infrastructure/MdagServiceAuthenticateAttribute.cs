@@ -176,7 +176,7 @@ namespace NortaVio.DSS.MyDss.ApiGateway.Infrastructure
                 // keyed by resource server URN.
                 ClaimsIdentity identity = new ClaimsIdentity(
                     new List<Claim>(),
-                    "http://dss.nortavio.ru/identity/authenticationmethod/mydss/sdk")
+                    MdagAuthenticateAttribute.MdagAuthenticationType)
                 {
                     BootstrapContext = ctx
                 };
@@ -189,7 +189,7 @@ namespace NortaVio.DSS.MyDss.ApiGateway.Infrastructure
 
         public Task ChallengeAsync(HttpAuthenticationChallengeContext context, CancellationToken cancellationToken)
         {
-            var challenge = new AuthenticationHeaderValue("myDSS");
+            var challenge = new AuthenticationHeaderValue(MdagAuthenticateAttribute.MyDssAuthenticationScheme);
             // The "myDSS" challenge is added only if the final response is 401, and it wraps
             // whatever result is already there.
             context.Result = new AddChallengeOnUnauthorizedResult(challenge, context.Result);

@@ -191,8 +191,7 @@ namespace NortaVio.DSS.MyDss.ApiGateway.Infrastructure
             {
                 // Returns null when the header is absent. When the header repeats, the values come
                 // back joined by commas.
-                var headerValueContext = HttpContext.Request.Headers.Get(this.headerName);
-                headerValue = headerValueContext;
+                headerValue = HttpContext.Request.Headers.Get(this.headerName);
             }
 
             // если тип параметра в теле и в заголовке отсутствует, возвращаем null
@@ -208,8 +207,7 @@ namespace NortaVio.DSS.MyDss.ApiGateway.Infrastructure
                 var decodedJsonString = Encoding.UTF8.GetString(Base64Url.Decode(headerValue));
                 // Yields null if the JSON is the literal null or the type does not implement
                 // IStreamedContent.
-                var jsonObject = JsonConvert.DeserializeObject(decodedJsonString, modelType) as IStreamedContent;
-                return jsonObject;
+                return JsonConvert.DeserializeObject(decodedJsonString, modelType) as IStreamedContent;
             }
             catch (Exception e) when (e is FormatException || e is JsonException)
             {

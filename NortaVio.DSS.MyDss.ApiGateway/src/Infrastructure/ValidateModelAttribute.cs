@@ -6,6 +6,7 @@ using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Web;
+using System.Web.Management;
 using System.Web.Http;
 using System.Web.Http.Controllers;
 using System.Web.Http.Filters;
@@ -38,7 +39,7 @@ namespace NortaVio.DSS.MyDss.ApiGateway.Infrastructure
                     .SelectMany(v => v.Errors)
                     .Where(e => 
                             (e.Exception is HttpException exception) && 
-                            exception.WebEventCode == 3004
+                            exception.WebEventCode == WebEventCodes.RuntimeErrorPostTooLarge
                         )
                     .Select(e => e.Exception)
                     .FirstOrDefault() as HttpException;
@@ -47,9 +48,9 @@ namespace NortaVio.DSS.MyDss.ApiGateway.Infrastructure
                 // on actions that opt out of validation.
                 if (maxRequestSizeExceeded != null)
                 {
-                    Logger.WriteError($"The request to {actionContext.Request.RequestUri} failed: " + "max_request_length_exceeded");
+                    Logger.WriteError($"The request to {actionContext.Request.RequestUri} failed: " + Constants.Errors.InfrastructureErrors.MaxRequestSizeExceeded);
                     // The controller must derive from ApiController, or this cast throws.
-                    var result = new BadRequestErrorMessageResult("max_request_length_exceeded", (ApiController)actionContext.ControllerContext.Controller);
+                    var result = new BadRequestErrorMessageResult(Constants.Errors.InfrastructureErrors.MaxRequestSizeExceeded, (ApiController)actionContext.ControllerContext.Controller);
 
                     actionContext.Response = await result.ExecuteAsync(cancellationToken);
                     return;

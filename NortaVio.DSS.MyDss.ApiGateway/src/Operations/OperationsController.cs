@@ -29,7 +29,7 @@ namespace NortaVio.DSS.MyDss.ApiGateway.Operations
         public async Task<IHttpActionResult> GetOperations([MdagRequestInit] GetOperationsInput input)
         {
             var result = await operationsManager.GetAsync(input);
-            return result.Succeeded ? (IHttpActionResult)Ok(result.Value) : CreateFaultResponse(result);
+            return result.Succeeded ? Ok(result.Value) : CreateFaultResponse(result);
         }
 
         /// <summary>
@@ -42,7 +42,7 @@ namespace NortaVio.DSS.MyDss.ApiGateway.Operations
         public async Task<IHttpActionResult> Confirm(ApproveRequestInput input)
         {
             var result = await operationsManager.ConfirmAsync(input);
-            return result.Succeeded ? (IHttpActionResult)Ok() : CreateFaultResponse(result);
+            return result.Succeeded ? Ok() : CreateFaultResponse(result);
         }
 
         /// <summary>
@@ -55,7 +55,7 @@ namespace NortaVio.DSS.MyDss.ApiGateway.Operations
         public async Task<IHttpActionResult> Sign(SignRequestInput input)
         {
             var result = await operationsManager.SignAsync(input);
-            return result.Succeeded ? (IHttpActionResult)Ok(result.Value) : CreateFaultResponse(result);
+            return result.Succeeded ? Ok(result.Value) : CreateFaultResponse(result);
         }
     }
 }

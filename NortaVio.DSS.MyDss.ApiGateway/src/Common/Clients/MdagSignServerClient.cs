@@ -45,7 +45,7 @@ namespace NortaVio.DSS.MyDss.ApiGateway.Common.Clients
         {
             // Authenticates with no transaction before posting, so the install request carries
             // credentials.
-            await AuthenticateAsync((DssTransaction)null);
+            await AuthenticateAsync(null);
 
             var installRequest = new InstallCertificateRequest
             {

@@ -14,9 +14,9 @@ namespace NortaVio.DSS.Identity.Services.UserManagement
 		public static string ToErrorCode<TErrorCodesEnum>(this TErrorCodesEnum value)
 			where TErrorCodesEnum : struct
 		{
-			string str = value.ToString();
+			string name = value.ToString();
 			Regex regex = new Regex("^[a-zA-Z0-9]+$");
-			if (!regex.IsMatch(str))
+			if (!regex.IsMatch(name))
 			{
 				throw new ArgumentException("value");
 			}
@@ -53,9 +53,9 @@ namespace NortaVio.DSS.Identity.Services.UserManagement
 				return false;
 			}
 			List<string> list = new List<string>();
-			foreach (string str2 in errorCode.Split(new char[] { '_' }))
+			foreach (string part in errorCode.Split(new char[] { '_' }))
 			{
-				char[] array = str2.ToCharArray();
+				char[] array = part.ToCharArray();
 				if (array.Length == 0)
 				{
 					value = default(TErrorCodesEnum);

@@ -75,9 +75,9 @@ namespace NortaVio.DSS.Test.MyDssSdkClient
             }
             // Keys and logs live next to the executable; the log folder is created up front, the
             // keys folder only when a device is first saved.
-            var WorkingFolder = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-            keysFolder = Path.Combine(WorkingFolder,keysFolderName);
-            logFolder = Path.Combine(WorkingFolder, logFolderName);
+            var workingFolder = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+            keysFolder = Path.Combine(workingFolder,keysFolderName);
+            logFolder = Path.Combine(workingFolder, logFolderName);
             if (!Directory.Exists(logFolder)) {
                 Directory.CreateDirectory(logFolder);
             }
@@ -169,7 +169,7 @@ namespace NortaVio.DSS.Test.MyDssSdkClient
                 return Success;
             }
             var kid = Encoding.UTF8.GetBytes(device.Kid);
-            var pin = Encoding.UTF8.GetBytes("11111111");
+            var pin = Encoding.UTF8.GetBytes(MdagClient.DefaultActivationCode);
             var outparams = new byte[4];
             var profile = Encoding.UTF8.GetBytes(device.Profile);
             SafeCryptKeyHandle hCryptKey;
@@ -365,18 +365,18 @@ namespace NortaVio.DSS.Test.MyDssSdkClient
         private int RunGetKey(GetKeyTask opts)
         {
             TtsClient ttsClient = new TtsClient(ttsUrl);
-            var TtsResult = ttsClient.GetKInit(opts.UserName, opts.ProneNumber).GetAwaiter().GetResult();
+            var ttsResult = ttsClient.GetKInit(opts.UserName, opts.PhoneNumber).GetAwaiter().GetResult();
             
             MyDssCreatedKeyInfo myDssCreatedKeyInfo = new MyDssCreatedKeyInfo()
             {
-                EncryptedBlobs = TtsResult.data.key_content,
-                Kid = TtsResult.data.kid,
-                Uid = TtsResult.data.uid,
+                EncryptedBlobs = ttsResult.data.key_content,
+                Kid = ttsResult.data.kid,
+                Uid = ttsResult.data.uid,
             };
 
             // The freshly issued encrypted blobs are wrapped with the fixed PIN to complete
             // initialization; the returned device replaces this client for all later calls.
-            MdagClient mdagClient = new MdagClient(myDssUrl, MyDssTimeStep, new MdagClient.KInit(myDssCreatedKeyInfo, "11111111"));
+            MdagClient mdagClient = new MdagClient(myDssUrl, MyDssTimeStep, new MdagClient.KInit(myDssCreatedKeyInfo, MdagClient.DefaultActivationCode));
             var dto = mdagClient.CompleteDeviceInitializationAsync(GenerateUserInfo()).GetAwaiter().GetResult();
             mdagClient = new MdagClient(myDssUrl, MyDssTimeStep, dto);
             mdagClient.ConfirmDeviceAsync().GetAwaiter().GetResult();
@@ -385,7 +385,7 @@ namespace NortaVio.DSS.Test.MyDssSdkClient
             // verification MAC.
             var device = devices.Devices.First(x => x.Kid == mdagClient.UserDevice.Kid);
             var kidBytes = Encoding.UTF8.GetBytes(device.Kid);
-            var pin = Encoding.UTF8.GetBytes("11111111");
+            var pin = Encoding.UTF8.GetBytes(MdagClient.DefaultActivationCode);
             var outparams = new byte[4];
             var profile = Encoding.UTF8.GetBytes(device.Profile);
             SafeCryptKeyHandle hCryptKey;
@@ -523,7 +523,7 @@ namespace NortaVio.DSS.Test.MyDssSdkClient
             };
             // Exactly one of the two document lists is created, so the serialized body carries
             // either declined or confirmed documents, never both.
-            if (opts.Descline)
+            if (opts.Decline)
             {
                 approved.DeclinedDocuments = new List<MyDssDeclinedDocument>();
             }
@@ -533,7 +533,7 @@ namespace NortaVio.DSS.Test.MyDssSdkClient
             }
             foreach (var doc in op.Documents)
             {
-                if (opts.Descline)
+                if (opts.Decline)
                 {
                     approved.DeclinedDocuments.Add(new MyDssDeclinedDocument
                     {
@@ -555,7 +555,7 @@ namespace NortaVio.DSS.Test.MyDssSdkClient
             // Serialize once and reuse: this exact string is both MAC input and the request body.
             var body = JsonConvert.SerializeObject(approved);
             var kid = Encoding.UTF8.GetBytes(mdagClient.UserDevice.Kid);
-            var pin = Encoding.UTF8.GetBytes("11111111");
+            var pin = Encoding.UTF8.GetBytes(MdagClient.DefaultActivationCode);
             var outparams = new byte[4];
             var fingerprint = Encoding.UTF8.GetBytes(mdagClient.UserDevice.DeviceFingerprint);
             var data = Encoding.UTF8.GetBytes(body);

@@ -24,17 +24,17 @@ namespace NortaVio.DSS.Test.MyDssSdkClient.Clients
                 qs = "?phoneNumber=" + Uri.EscapeDataString(phone);
             }
             // The user name is concatenated into the path as given, with no escaping.
-            var deviceDto = await this.ApiPostAsync<MyDssKinit>("users/kinit/" + username + qs, null);
+            var kinit = await this.ApiPostAsync<MyDssKinit>("users/kinit/" + username + qs, null);
             // The server returns QR code data as a JSON string, which is parsed again into the
             // kinit model.
-            return JsonConvert.DeserializeObject<QRCodeKInit>(deviceDto.QRCodeData);
+            return JsonConvert.DeserializeObject<QRCodeKInit>(kinit.QRCodeData);
         }
 
         internal async Task<QRCodeVerificaton> GetNonce(string kid)
         {
             // Same pattern: the nonce comes back wrapped in QR code data.
-            var deviceDto = await this.ApiPostAsync<MyDssKinit>("users/nonce/" + kid, null);
-            return JsonConvert.DeserializeObject<QRCodeVerificaton>(deviceDto.QRCodeData);
+            var kinit = await this.ApiPostAsync<MyDssKinit>("users/nonce/" + kid, null);
+            return JsonConvert.DeserializeObject<QRCodeVerificaton>(kinit.QRCodeData);
         }
     }
 }

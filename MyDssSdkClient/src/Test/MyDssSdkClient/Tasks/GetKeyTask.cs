@@ -17,7 +17,7 @@ namespace NortaVio.DSS.Test.MyDssSdkClient.Tasks
         /// Empty or missing leaves the phone number out of the kinit request.
         /// </summary>
         [Option("phone", Required = false, HelpText = "Номер телефона пользователя")]
-        public string ProneNumber { get; set; }
+        public string PhoneNumber { get; set; }
 
         /// <summary>
         /// Off by default, so no certificate is issued unless asked for.

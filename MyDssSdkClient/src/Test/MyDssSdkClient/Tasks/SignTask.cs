@@ -17,7 +17,7 @@ namespace NortaVio.DSS.Test.MyDssSdkClient.Tasks
         /// Decline and invalid are separate switches; both default to false.
         /// </summary>
         [Option("decline", Required = false, HelpText = "Отклонить операцию")]
-        public bool Descline { get; set; }
+        public bool Decline { get; set; }
 
         [Option("invalid", Required = false, HelpText = "Отправить невалидный код")]
         public bool Invalid { get; set; }
@@ -38,7 +38,7 @@ namespace NortaVio.DSS.Test.MyDssSdkClient.Tasks
                 yield return new Example("Confirm operation", new SignTask());
                 // The operation id here only shows the expected GUID format in help.
                 yield return new Example("Confirm specific operation", new SignTask { OpId = "6ac719be-4542-414a-b8c4-26ef3fa05a13" });
-                yield return new Example("Decline operation", new SignTask { Descline = true });
+                yield return new Example("Decline operation", new SignTask { Decline = true });
                 yield return new Example("Send invalid operation code", new SignTask { Invalid = true });
             }
         }

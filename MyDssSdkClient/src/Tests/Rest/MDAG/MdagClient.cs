@@ -47,7 +47,7 @@ namespace NortaVio.DSS.Tests.Rest.MDAG
             /// that passes a different one must pass the code the server bound to this key, or
             /// every HMAC will be rejected.
             /// </summary>
-            public KInit(MyDssCreatedKeyInfo dto, string activationCode = "11111111")
+            public KInit(MyDssCreatedKeyInfo dto, string activationCode = DefaultActivationCode)
             {
                 this.Dto = dto;
                 this.ActivationCode = activationCode;

@@ -59,8 +59,8 @@ namespace NortaVio.DSS.Tests.Rest.MDAG
                 .Concat(nonce).Concat(_timestep).ToArray();
 
             byte[] key = Encoding.UTF8.GetBytes(activationCode);
-            byte[] cbHashSizeBuf =new byte[4];
-            int dwRes = MyDssNativeMethods.importEncryptedKeyWrapper(_keyId, _keyId.Length, keyBlob, key, key.Length, out var hClientKey, cbHashSizeBuf);
+            byte[] keyProtectionFlags =new byte[4];
+            int dwRes = MyDssNativeMethods.importEncryptedKeyWrapper(_keyId, _keyId.Length, keyBlob, key, key.Length, out var hClientKey, keyProtectionFlags);
             if (dwRes != NativeConstants.ERROR_SUCCESS)
                 throw new Win32Exception();
 

@@ -122,7 +122,7 @@ namespace NortaVio.DSS.MyDss.ApiGateway
       mgr.Init(names[0], names[1], false);
 
       // This comes after Init, so InstanceUniqueId is read from the initialized registry manager.
-      var loggerFactory = new MdagEvenSouceLoggerFactory(MdagEventSource.Log, mgr.InstanceUniqueId);
+      var loggerFactory = new MdagEventSourceLoggerFactory(MdagEventSource.Log, mgr.InstanceUniqueId);
 
       // The factory is built once, and every resolve returns that same instance.
       container.Register<ILoggerFactory>((factory) => loggerFactory, new PerContainerLifetime());

@@ -34,8 +34,7 @@ namespace NortaVio.DSS.Common.Enrollment.Managers
             List<EnrollTypeDescription> types = new List<EnrollTypeDescription>();
             foreach (CAType type in authorityStore.AuthorityTypes.ToList())
             {
-                EnrollTypeDescription type4Adding = new EnrollTypeDescription(type);
-                types.Add(type4Adding);
+                types.Add(new EnrollTypeDescription(type));
             }
             this.EnrollTypes = types.AsReadOnly();
 
@@ -161,8 +160,7 @@ namespace NortaVio.DSS.Common.Enrollment.Managers
 
             foreach (CertificateAuthority item in authorityStore.CertificateAuthorities)
             {
-                EnrollDescription info4Adding = new EnrollDescription(item, authorityStore.GetTypeById(item.CATypeID));
-                info.Add(info4Adding);
+                info.Add(new EnrollDescription(item, authorityStore.GetTypeById(item.CATypeID)));
             }
             EnrollDescriptions = info.AsReadOnly();
         }

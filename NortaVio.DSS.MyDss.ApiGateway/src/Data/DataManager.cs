@@ -74,7 +74,7 @@ namespace NortaVio.DSS.MyDss.ApiGateway.Data
                 {
                     // The snippet is optional: any failure here is caught below and replaced with
                     // a placeholder, so the info request still succeeds.
-                    var streamWithHash = await client.GetDocumentPreviewAync(docInfo.Id, PreviewFormat.UserFriendly);
+                    var streamWithHash = await client.GetDocumentPreviewAsync(docInfo.Id, PreviewFormat.UserFriendly);
                     using (var snippet = streamWithHash.Stream)
                     using (var temp = new MemoryStream())
                     {
@@ -159,7 +159,7 @@ namespace NortaVio.DSS.MyDss.ApiGateway.Data
                 {
                     try
                     {
-                        var streamWithHash = await client.GetDocumentPreviewAync(input.DocId, PreviewFormat.Printable);
+                        var streamWithHash = await client.GetDocumentPreviewAsync(input.DocId, PreviewFormat.Printable);
 
                         return Succeeded(new DownloadDataPreviewOutput()
                         {

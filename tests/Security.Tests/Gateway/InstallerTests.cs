@@ -112,7 +112,7 @@ namespace Security.Tests.Gateway
             context.ModelState.AddModelError("input.OsType", "not a number");
             var filter = new ValidateModelAttribute
             {
-                Logger = new Logger<ValidateModelAttribute>(new MdagEvenSouceLoggerFactory(MdagEventSource.Log, "test"))
+                Logger = new Logger<ValidateModelAttribute>(new MdagEventSourceLoggerFactory(MdagEventSource.Log, "test"))
             };
 
             await filter.OnActionExecutingAsync(context, CancellationToken.None);

@@ -71,7 +71,7 @@ namespace NortaVio.DSS.DocumentStore.Client
             => await (await ApiGetAsync($"api/documents/{id}/content")).Content.ReadAsStreamAsync();
 
         /// <summary>GET api/documents/{id}/preview/{format}: представление и его хэш.</summary>
-        public async Task<StreamWithHash> GetDocumentPreviewAync(string id, PreviewFormat format)
+        public async Task<StreamWithHash> GetDocumentPreviewAsync(string id, PreviewFormat format)
         {
             var response = await ApiGetAsync($"api/documents/{id}/preview/{format}");
             return new StreamWithHash { Stream = await response.Content.ReadAsStreamAsync(), Hash = Header(response, "X-Content-Hash") };

@@ -8,14 +8,14 @@ namespace NortaVio.DSS.MyDss.ApiGateway.Diagnostics
     /// Binds the shared factory base to this gateway's event source and logger types; the
     /// factory-wide instance id is passed through unchanged to the base constructor.
     /// </summary>
-    public class MdagEvenSouceLoggerFactory : EventSourceLoggerFactory<MdagEventSourceLogger, MdagEventSource>
+    public class MdagEventSourceLoggerFactory : EventSourceLoggerFactory<MdagEventSourceLogger, MdagEventSource>
     {
         /// <summary>
         /// Конструктор фабрики
         /// </summary>
         /// <param name="eventSource">Протоколирующий объект <see cref="MdagEventSource"/></param>
         /// <param name="instanceUniqueId">Уникальный идентификатор всей фабрики</param>
-        public MdagEvenSouceLoggerFactory(MdagEventSource eventSource, string instanceUniqueId) : base(eventSource, instanceUniqueId)
+        public MdagEventSourceLoggerFactory(MdagEventSource eventSource, string instanceUniqueId) : base(eventSource, instanceUniqueId)
         {
         }
     }

@@ -111,8 +111,7 @@ namespace NortaVio.DSS.MyDss.ApiGateway
 
       // A failed load stops startup with the aggregated errors, before the configuration or any
       // logger is registered.
-      var loaded = configMgr.LoadConfiguration();
-      if (!loaded)
+      if (!configMgr.LoadConfiguration())
         throw new InvalidOperationException(configMgr.AggregatedErrorMessage);
 
       container.RegisterInstance(configMgr);

@@ -169,8 +169,7 @@ namespace NortaVio.DSS.MyDss.ApiGateway.Infrastructure
             byte[] nonce;
 
             // The parameter has the form keyId:hmac:nonce, where hmac and nonce are base64.
-            bool extractResult = TryExtractHeaders(auth.Parameter, out keyId, out hmac, out nonce);
-            if (!extractResult)
+            if (!TryExtractHeaders(auth.Parameter, out keyId, out hmac, out nonce))
             {
                 Logger.MdagAuthenticationError(RequestContext?.Current, auth.Scheme, string.Empty, string.Empty, Constants.Errors.AuthenticationErrors.InvalidCredentials, Resources.MdagAuthenticationErrorInvalidCredentials);
                 context.ErrorResult = new AuthenticationFailureResult(context.Request, Constants.Errors.AuthenticationErrors.InvalidCredentials);

@@ -128,8 +128,7 @@ namespace NortaVio.DSS.MyDss.ApiGateway.Managers
             try
             {
                 // перенесено после iis.delete(), так как если нет более прав, то happy flow успешно проходит
-                int count = DssRegistryManager.GetInstanceCount(DssApplicationType.MyDssApiGateway);
-                if (count == 0)
+                if (DssRegistryManager.GetInstanceCount(DssApplicationType.MyDssApiGateway) == 0)
                 {
                     var mgr = new EventSourceManager(Resources.EventSourceName);
                     mgr.Remove();

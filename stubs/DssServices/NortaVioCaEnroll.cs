@@ -165,7 +165,7 @@ namespace DssServices
         public EnrollResponse SetRequestStatus(string requestRefId, string requestContent, RequestStatus current, RequestStatus status) => throw new NotSupportedException();
         public void SetRevRequestStatus(string requestRefId, RequestStatus status) => throw new NotSupportedException();
         public EnrollResponse GetCertificateStatus(string certificateRefId, string certificateContent, string requestRefId, CertificateStatus current) => throw new NotSupportedException();
-        public List<DSSRevRequest> GetRevokeRequestList(string certficiateRefId, string certificateContent) => throw new NotSupportedException();
+        public List<DSSRevRequest> GetRevokeRequestList(string certificateRefId, string certificateContent) => throw new NotSupportedException();
         public DSSRevRequest GetRevokeRequest(string revRequestRefId) => throw new NotSupportedException();
         public string GetCertificateContent(string certificateContent) => throw new NotSupportedException();
         public string GetRequestContent(string requestContent) => throw new NotSupportedException();

@@ -72,7 +72,7 @@ namespace NortaVio.DSS.Common.Enrollment.Interfaces
         /// </summary>
         void SetCertificateStatus(string certificateRefId, string certificateContent, CertificateType certificateType, CertificateStatus status);
 
-        List<DSSRevRequest> GetRevokeRequestList(string certficiateRefId, string certificateContent);
+        List<DSSRevRequest> GetRevokeRequestList(string certificateRefId, string certificateContent);
         DSSRevRequest GetRevokeRequest(string revRequestRefId);
 
         string GetCertificateContent(string certificateContent);

@@ -14,21 +14,21 @@ namespace NortaVio.DSS.MyDss.ApiGateway.Common
         /// Results built from gateway codes are tagged with the Mdag source, and those from UMS
         /// codes with the SelfUms source.
         /// </summary>
-        public MdagResult(MdagErrorCodes errorCode, string errorDesctiption)
-            : this(MdagErrorSources.Mdag, DssErrorCodes.ToErrorCode<MdagErrorCodes>(errorCode), errorDesctiption)
+        public MdagResult(MdagErrorCodes errorCode, string errorDescription)
+            : this(MdagErrorSources.Mdag, DssErrorCodes.ToErrorCode<MdagErrorCodes>(errorCode), errorDescription)
         {
         }
 
-        public MdagResult(UmsErrorCodes errorCode, string errorDesctiption)
-            : this(MdagErrorSources.SelfUms, DssErrorCodes.ToErrorCode<UmsErrorCodes>(errorCode), errorDesctiption)
+        public MdagResult(UmsErrorCodes errorCode, string errorDescription)
+            : this(MdagErrorSources.SelfUms, DssErrorCodes.ToErrorCode<UmsErrorCodes>(errorCode), errorDescription)
         {
         }
 
-        public MdagResult(MdagErrorSources source, string errorCode, string errorDesctiption)
+        public MdagResult(MdagErrorSources source, string errorCode, string errorDescription)
         {
             ErrorCodeSource = source;
             ErrorCode = errorCode;
-            ErrorDescription = errorDesctiption;
+            ErrorDescription = errorDescription;
             // Every error constructor marks the result as failed.
             Succeeded = false;
         }

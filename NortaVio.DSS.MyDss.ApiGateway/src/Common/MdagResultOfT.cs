@@ -27,8 +27,8 @@ namespace NortaVio.DSS.MyDss.ApiGateway.Common
         /// Конструктор
         /// </summary>
         /// <param name="errorCode">Код ошибки</param>
-        /// <param name="errorDesctiption">Описание ошибки</param>
-        public MdagResult(MdagErrorCodes errorCode, string errorDesctiption) : base(errorCode, errorDesctiption)
+        /// <param name="errorDescription">Описание ошибки</param>
+        public MdagResult(MdagErrorCodes errorCode, string errorDescription) : base(errorCode, errorDescription)
         {
         }
     }

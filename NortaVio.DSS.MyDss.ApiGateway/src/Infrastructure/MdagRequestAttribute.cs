@@ -22,10 +22,10 @@ namespace NortaVio.DSS.MyDss.ApiGateway.Infrastructure
             //////////////////////////////////////////////////////////////////////
             // Проверяем в действии, есть ли ссылка на MdagRequest
 
-            var sutableArgument = actionContext.ActionArguments.FirstOrDefault();
+            var suitableArgument = actionContext.ActionArguments.FirstOrDefault();
             // Only the first action argument is checked. If the MdagRequest is not the first
             // parameter, or the action has none, Subject is not set.
-            if (sutableArgument.Value is MdagRequest request)
+            if (suitableArgument.Value is MdagRequest request)
             {
                 // Takes whatever principal the authentication filters set for this request.
                 request.Subject = actionContext.RequestContext.Principal;

@@ -52,7 +52,7 @@ namespace Security.Tests.Enrollment
         public void SetRevRequestStatus(string requestRefId, RequestStatus status) => throw new System.NotSupportedException();
         public EnrollResponse GetCertificateStatus(string certificateRefId, string certificateContent, string requestRefId, CertificateStatus current) => throw new System.NotSupportedException();
         public void SetCertificateStatus(string certificateRefId, string certificateContent, CertificateType certificateType, CertificateStatus status) => throw new System.NotSupportedException();
-        public List<DSSRevRequest> GetRevokeRequestList(string certficiateRefId, string certificateContent) => throw new System.NotSupportedException();
+        public List<DSSRevRequest> GetRevokeRequestList(string certificateRefId, string certificateContent) => throw new System.NotSupportedException();
         public DSSRevRequest GetRevokeRequest(string revRequestRefId) => throw new System.NotSupportedException();
         public string GetCertificateContent(string certificateContent) => throw new System.NotSupportedException();
         public string GetRequestContent(string requestContent) => throw new System.NotSupportedException();

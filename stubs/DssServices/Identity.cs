@@ -11,6 +11,7 @@ using NortaVio.DSS.Common.UserManagementService;
 using NortaVio.DSS.Common.UserManagementService.AuthDataInfos;
 using NortaVio.DSS.Common.UserManagementService.QRCode;
 using NortaVio.DSS.Identity.Models.User;
+using NortaVio.DSS.Identity.Services.Authentication.MyDssAuth;
 
 namespace DssServices
 {
@@ -138,16 +139,6 @@ namespace DssServices
             return Json(new { access_token = token, token_type = "Bearer", expires_in = 3600 });
         }
 
-        private class Assertion
-        {
-            public string KeyId;
-            public string KeyType;
-            public byte[] Data;
-            public byte[] Hmac;
-            public byte[] Nonce;
-            public string AllowedKeyStates;
-        }
-
         /// <summary>
         /// The key exists and is of the assertion's type; it is in the working state or in one of
         /// the route's states; and the HMAC over kid, fingerprint (not for a kinit), body, nonce and
@@ -156,10 +147,10 @@ namespace DssServices
         private string CheckAssertion(string assertion, out Principal principal)
         {
             principal = null;
-            Assertion jws;
+            QuaziJws jws;
             try
             {
-                jws = JsonConvert.DeserializeObject<Assertion>(Encoding.UTF8.GetString(Convert.FromBase64String(assertion)));
+                jws = JsonConvert.DeserializeObject<QuaziJws>(Encoding.UTF8.GetString(Convert.FromBase64String(assertion)));
             }
             catch
             {
@@ -435,11 +426,10 @@ namespace DssServices
         {
             var user = FindOrCreateUser(call["username"]);
             var key = AddKey(new Key { Kid = NewId(), User = user, IsKinit = true, State = MyDssKeyState.RequiresConfirmation, InitKey = KeyCrypto.RandomBytes(32) });
-            var data = JsonConvert.SerializeObject(new QRCodeKInit
+            return Reply.QrCode(new QRCodeKInit
             {
                 data = new QRCodeKInitData { kid = key.Kid, uid = user.Id, key_content = KeyCrypto.Wrap(key.InitKey, settings["ActivationCode"], key.Kid) }
             });
-            return Json(new { QRCode = Convert.ToBase64String(Encoding.UTF8.GetBytes(data)), QRCodeData = data });
         }
 
         /// <summary>
@@ -451,8 +441,7 @@ namespace DssServices
                 throw new ReplyException(404, "key_not_found");
             var nonce = KeyCrypto.RandomBytes(32);
             nonces[call["kid"]] = nonce;
-            var data = JsonConvert.SerializeObject(new QRCodeVerificaton { data = new QRCodeVerificatonData { kid = call["kid"], nonce = nonce } });
-            return Json(new { QRCode = Convert.ToBase64String(Encoding.UTF8.GetBytes(data)), QRCodeData = data });
+            return Reply.QrCode(new QRCodeVerificaton { data = new QRCodeVerificatonData { kid = call["kid"], nonce = nonce } });
         }
 
         #endregion

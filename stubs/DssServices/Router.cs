@@ -51,6 +51,15 @@ namespace DssServices
         /// <summary>
         /// A service error in the form the gateway reads: {"Error": code, "ErrorDescription": text}.
         /// </summary>
+        /// <summary>
+        /// A transactions-app QR code: the JSON of data, as it is (QRCodeData) and in Base64 (QRCode).
+        /// </summary>
+        public static Reply QrCode(object data)
+        {
+            var json = JsonConvert.SerializeObject(data);
+            return Json(new { QRCode = Convert.ToBase64String(Encoding.UTF8.GetBytes(json)), QRCodeData = json });
+        }
+
         public static Reply Error(int status, string error, string description = null)
             => Json(new { Error = error, ErrorDescription = description ?? error }, status);
     }

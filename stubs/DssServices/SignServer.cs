@@ -13,6 +13,7 @@ using NortaVio.DSS.Common.Enrollment.Managers;
 using NortaVio.DSS.Common.Enrollment.Objects;
 using NortaVio.DSS.Common.Service;
 using NortaVio.DSS.Common.Utils;
+using NortaVio.DSS.MyDss.ApiGateway.Operations.Dtos;
 using NortaVio.DSS.SignatureServer.Models;
 using NortaVio.DSS.SignatureServer.Models.Web;
 using Org.BouncyCastle.Asn1;
@@ -265,12 +266,12 @@ namespace DssServices
                 var parameters = body["Parameters"]?.ToObject<Dictionary<string, string>>() ?? new Dictionary<string, string>();
                 var document = documentStore.Find(user, call["docId"]);
 
-                var certificate = parameters.TryGetValue("certId", out var certId) && !string.IsNullOrEmpty(certId)
+                var certificate = parameters.TryGetValue(SignRequestParams.CertId, out var certId) && !string.IsNullOrEmpty(certId)
                     ? FindCertificate(user, int.Parse(certId))
                     : certificates.FirstOrDefault(c => c.User == user && c.Data.IsDefault) ?? throw new ReplyException(400, "certificate_not_found", "The user has no default certificate.");
                 if (certificate.PrivateKey == null || certificate.Data.Status != DSSCertificateStatusEnum.ACTIVE)
                     throw new ReplyException(400, "wrong_operation", "The certificate cannot sign.");
-                if (parameters.TryGetValue("signTemplateId", out var template) && !string.IsNullOrEmpty(template) && template != "1")
+                if (parameters.TryGetValue(SignRequestParams.SignTemplateId, out var template) && !string.IsNullOrEmpty(template) && template != "1")
                     throw new ReplyException(400, "invalid_template", "Unknown processing template: " + template);
 
                 var signer = SignerUtilities.GetSigner("SHA256WITHECDSA");

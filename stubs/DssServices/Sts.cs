@@ -175,8 +175,7 @@ namespace DssServices
         {
             var user = identity.FindUser(call["username"]);
             var opId = Create(user, call["docId"]);
-            var data = JsonConvert.SerializeObject(new { data = new { opId } });
-            return Reply.Json(new { QRCode = Convert.ToBase64String(Encoding.UTF8.GetBytes(data)), QRCodeData = data });
+            return Reply.QrCode(new { data = new { opId } });
         }
     }
 }
